@@ -1,0 +1,7 @@
+using System.Windows;
+
+namespace QuaroTia.Uninstaller;
+
+public partial class App : Application
+{
+}

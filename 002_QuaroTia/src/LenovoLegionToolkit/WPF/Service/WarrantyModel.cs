@@ -1,0 +1,13 @@
+namespace LenovoLegionToolkit.WPF.Service
+{
+    public class WarrantyModel
+    {
+        public int Id { get; set; }
+        public string SnCode { get; set; } = string.Empty;
+        public int IsDisplay { get; set; }
+        public string ServiceProduct { get; set; } = string.Empty;
+        public string PurchasedTime { get; set; } = string.Empty;
+        public string ValidendTime { get; set; } = string.Empty;
+        public string ServiceCode { get; set; } = string.Empty;
+    }
+}

@@ -1,0 +1,373 @@
+using System;
+using System.Net.NetworkInformation;
+using System.Runtime.InteropServices;
+using System.Diagnostics;
+using System.Management;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Threading;
+using QuaroTia.Lib;
+using QuaroTia.Lib.System;
+using QuaroTia.Lib.Utils;
+using DateTime = System.DateTime;
+using FileInfo = System.IO.FileInfo;
+using Process = System.Diagnostics.Process;
+using MessageBox = System.Windows.MessageBox;
+using Path = System.IO.Path;
+using Resource = QuaroTia.WPF.Resources.Resource;
+using ThreadPriority = System.Threading.ThreadPriority;
+
+namespace QuaroTia.WPF.Pages;
+
+/// <summary>
+///     DeviceInfoStatusPage.xaml 的交互逻辑
+/// </summary>
+public partial class DeviceInfoStatusPage
+{
+    private CancellationTokenSource? _cts;
+    private DateTime _lastNetworkTime = DateTime.MinValue;
+    private Task? _refreshTask;
+    private System.Diagnostics.PerformanceCounter? _cpuCounter;
+    private long _lastTotalUploadBytes;
+    private long _lastTotalDownloadBytes;
+
+    public DeviceInfoStatusPage()
+    {
+        InitializeComponent();
+
+        IsVisibleChanged += BatteryPage_IsVisibleChanged;
+    }
+
+    private async void BatteryPage_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+    {
+        if (IsVisible)
+        {
+            Refresh();
+        }
+        else
+        {
+            if (_cts != null)
+            {
+#if NET8_0_OR_GREATER
+                await _cts.CancelAsync();
+#else
+                _cts.Cancel();
+#endif
+            }
+
+            _cts = null;
+
+            if (_refreshTask != null) await _refreshTask;
+
+            _refreshTask = null;
+            
+            _cpuCounter?.Dispose();
+            _cpuCounter = null;
+        }
+    }
+
+    private void Refresh()
+    {
+        _cts?.Cancel();
+
+        _cts = new CancellationTokenSource();
+
+        var token = _cts.Token;
+
+        _refreshTask = Task.Run(async () =>
+        {
+            if (Log.Instance.IsTraceEnabled)
+                Log.Instance.Trace($"Battery information refresh started...");
+
+            while (!token.IsCancellationRequested)
+                try
+                {
+                    var batteryInfo = Battery.GetBatteryInformation();
+                    var powerAdapterStatus = await Power.IsPowerAdapterConnectedAsync();
+                    var onBatterySince = Battery.GetOnBatterySince();
+
+                    Dispatcher.Invoke(() => { Set(batteryInfo, powerAdapterStatus, onBatterySince); });
+
+                    await Task.Delay(TimeSpan.FromSeconds(2), token);
+                }
+                catch (OperationCanceledException)
+                {
+                }
+                catch (Exception ex)
+                {
+                    if (Log.Instance.IsTraceEnabled) Log.Instance.Trace($"Battery information refresh failed.", ex);
+                }
+
+            if (Log.Instance.IsTraceEnabled)
+                Log.Instance.Trace($"Battery information refresh stopped.");
+        }, token);
+    }
+
+    private void Set(BatteryInformation batteryInfo, PowerAdapterStatus powerAdapterStatus, DateTime? onBatterySince)
+    {
+        _batteryUsageText.Text = $"{batteryInfo.BatteryPercentage}%";
+        _batteryStatusText.Text = batteryInfo.IsCharging ? Resource.Charging : Resource.Use_battery;
+
+        // 更新内存信息
+        var memInfo = GetMemoryInfo();
+        _memoryGaugeControl.Value = (int)(memInfo.UsedMemory / memInfo.TotalMemory * 100);
+        _memoryGaugeControl.UsedMemory = memInfo.UsedMemory;
+        _memoryGaugeControl.TotalMemory = memInfo.TotalMemory;
+
+        // 更新 CPU 信息
+        var cpuInfo = GetCPUInfo();
+        _cpuGaugeControl.Value = cpuInfo.Usage;
+        _cpuGaugeControl.Frequency = cpuInfo.Frequency;
+        _cpuGaugeControl.Temperature = cpuInfo.Temperature;
+
+        // 更新网络信息
+        UpdateNetworkStatus();
+    }
+
+    private (double UsedMemory, double TotalMemory) GetMemoryInfo()
+    {
+        try
+        {
+            var computerInfo = new Microsoft.VisualBasic.Devices.ComputerInfo();
+            // 内存总大小（Bytes） 转换MB 转换GB
+            double totalMemory = computerInfo.TotalPhysicalMemory / 1024.0 / 1024.0 / 1024.0; //总内存
+            // 可用物理内存(Bytes) 转换MB 转换GB
+            double availablePhysicalMemory = computerInfo.AvailablePhysicalMemory / 1024.0 / 1024.0 / 1024.0; //可用内存
+            // 已用内存
+            double usedMemory = totalMemory - availablePhysicalMemory;
+            return (Math.Round(usedMemory, 1), Math.Round(totalMemory, 1));
+        }
+        catch
+        {
+            return (8.0, 16.0);
+        }
+    }
+
+    private (int Usage, double Frequency, int Temperature) GetCPUInfo()
+    {
+        try
+        {
+            // CPU 使用率
+            if (_cpuCounter == null)
+            {
+                _cpuCounter = new System.Diagnostics.PerformanceCounter("Processor", "% Processor Time", "_Total");
+                // 第一次 NextValue() 返回的是0，需要先调用一次
+                _cpuCounter.NextValue();
+            }
+            // 获取 CPU 使用率，保留整数
+            int usage = (int)Math.Round((double)_cpuCounter.NextValue());
+            if (usage < 0) usage = 0;
+            else if (usage > 100) usage = 100;
+            
+            // 如果是0或者100（可能取到初始值或计数器有问题）
+            if (usage == 0 || usage == 100)
+            {
+                using (var searcher = new ManagementObjectSearcher("select * from Win32_PerfFormattedData_PerfOS_Processor where Name='_Total'"))
+                {
+                    foreach (ManagementObject mo in searcher.Get())
+                    {
+                        var idle = Convert.ToUInt64(mo["PercentIdleTime"]);
+                        int altUsage = 100 - (int)idle;
+                        if (altUsage < 0) altUsage = 0;
+                        else if (altUsage > 100) altUsage = 100;
+                        
+                        return (altUsage, GetCPUFrequency(), GetCPUTemperature());
+                    }
+                }
+            }
+            
+            return (usage, GetCPUFrequency(), GetCPUTemperature());
+        }
+        catch
+        {
+            return (4, 2.0, 39);
+        }
+    }
+    
+    private double GetCPUFrequency()
+    {
+        try
+        {
+            using (var searcher = new ManagementObjectSearcher("select CurrentClockSpeed from Win32_Processor"))
+            {
+                foreach (ManagementObject mo in searcher.Get())
+                {
+                    return Convert.ToDouble(mo["CurrentClockSpeed"]) / 1000.0;
+                }
+            }
+        }
+        catch
+        {
+        }
+        return 2.0;
+    }
+
+    private int GetCPUTemperature()
+    {
+        try
+        {
+            using (var searcher = new ManagementObjectSearcher(@"root\WMI", "SELECT * FROM MSAcpi_ThermalZoneTemperature"))
+            {
+                foreach (ManagementObject mo in searcher.Get())
+                {
+                    return (int)((Convert.ToDouble(mo["CurrentTemperature"]) - 2732) / 10.0);
+                }
+            }
+        }
+        catch
+        {
+        }
+        return 39;
+    }
+
+    private (double UploadSpeed, double DownloadSpeed, string InterfaceName) GetNetworkRates()
+    {
+        try
+        {
+            long totalUpload = 0;
+            long totalDownload = 0;
+            string interfaceName = Resource.Unknown_network;
+            string networkId = string.Empty;
+
+            foreach (var networkInterface in NetworkInterface.GetAllNetworkInterfaces())
+            {
+                if (networkInterface.OperationalStatus == OperationalStatus.Up &&
+                    (networkInterface.NetworkInterfaceType != NetworkInterfaceType.Loopback &&
+                     networkInterface.NetworkInterfaceType != NetworkInterfaceType.Tunnel))
+                {
+                    var stats = networkInterface.GetIPv4Statistics();
+                    totalUpload += stats.BytesSent;
+                    totalDownload += stats.BytesReceived;
+                    if (interfaceName == Resource.Unknown_network)
+                    {
+                        interfaceName = networkInterface.Name;
+                        networkId = networkInterface.Id;
+                    }
+                }
+            }
+            
+            if (!string.IsNullOrEmpty(networkId))
+            {
+                var friendlyName = GetFriendlyNetworkName(networkId);
+                if (!string.IsNullOrEmpty(friendlyName))
+                {
+                    interfaceName = friendlyName;
+                }
+            }
+
+            double uploadSpeedMBs = 0;
+            double downloadSpeedMBs = 0;
+
+            if (_lastNetworkTime != DateTime.MinValue)
+            {
+                var timeDiff = (DateTime.Now - _lastNetworkTime).TotalSeconds;
+                if (timeDiff > 0)
+                {
+                    var uploadDiff = totalUpload - _lastTotalUploadBytes;
+                    var downloadDiff = totalDownload - _lastTotalDownloadBytes;
+
+                    uploadSpeedMBs = uploadDiff / 1024.0 / 1024.0 / timeDiff;
+                    downloadSpeedMBs = downloadDiff / 1024.0 / 1024.0 / timeDiff;
+
+                    if (uploadSpeedMBs < 0) uploadSpeedMBs = 0;
+                    if (downloadSpeedMBs < 0) downloadSpeedMBs = 0;
+                }
+            }
+
+            _lastNetworkTime = DateTime.Now;
+            _lastTotalUploadBytes = totalUpload;
+            _lastTotalDownloadBytes = totalDownload;
+
+            return (Math.Round(uploadSpeedMBs, 1), Math.Round(downloadSpeedMBs, 1), interfaceName);
+        }
+        catch (Exception ex)
+        {
+            if (Log.Instance.IsTraceEnabled)
+                Log.Instance.Trace($"Failed to get network rates", ex);
+            return (0, 0, "Network");
+        }
+    }
+
+    private void UpdateNetworkStatus()
+    {
+        var networkRates = GetNetworkRates();
+        double uploadSpeedMBs = networkRates.UploadSpeed;
+        double downloadSpeedMBs = networkRates.DownloadSpeed;
+        string interfaceName = networkRates.InterfaceName;
+
+        if (_networkNameText != null) _networkNameText.Text = interfaceName;
+
+        if (uploadSpeedMBs == 0 && downloadSpeedMBs == 0)
+        {
+            _networkUploadText.Text = QuaroTia.WPF.Resources.LocalizedStrings.Get("DeviceInfoStatusPage_UploadIdle");
+            _networkDownloadText.Text = QuaroTia.WPF.Resources.LocalizedStrings.Get("DeviceInfoStatusPage_DownloadIdle");
+        }
+        else
+        {
+            _networkUploadText.Text = $"↑{uploadSpeedMBs:F1} MB/s";
+            _networkDownloadText.Text = $"↓{downloadSpeedMBs:F1} MB/s";
+        }
+    }
+
+    private string GetFriendlyNetworkName(string interfaceId)
+    {
+        try
+        {
+            var path = "root\\CIMV2";
+            var query =
+                "SELECT * FROM Win32_NetworkAdapter WHERE InterfaceIndex = '";
+            var parts = interfaceId.Split('_');
+            query += parts[parts.Length - 1].Replace("\\", "\\\\").Replace("'", "\\'") + "'";
+
+            using (var searcher = new ManagementObjectSearcher(path, query))
+            {
+                foreach (ManagementObject item in searcher.Get())
+                {
+                    var netConnectionID = item["NetConnectionID"] as string;
+                    if (!string.IsNullOrEmpty(netConnectionID)) return netConnectionID;
+                }
+            }
+        }
+        catch
+        {
+        }
+
+        return string.Empty;
+    }
+
+    private double GetInterfaceMaxBandwidth(string interfaceName)
+    {
+        try
+        {
+            foreach (var networkInterface in NetworkInterface.GetAllNetworkInterfaces())
+            {
+                if (networkInterface.Name == interfaceName && networkInterface.OperationalStatus == OperationalStatus.Up)
+                {
+                    return Math.Round(networkInterface.Speed / 1000000.0 / 8, 1);
+                }
+            }
+        }
+        catch (Exception ex)
+        {
+            if (Log.Instance.IsTraceEnabled)
+                Log.Instance.Trace($"Failed to get interface max bandwidth", ex);
+        }
+
+        return 0;
+    }
+
+    private async void DeviceInfoStatusPage_OnLoaded(object sender, RoutedEventArgs e)
+    {
+        await RefreshAsync();
+    }
+
+    private async Task RefreshAsync(bool forceRefresh = false)
+    {
+        // 加载设备信息
+        var machineInformation = await Compatibility.GetMachineInformationAsync();
+        _deviceNameText.Text = machineInformation.Name;
+        _warrantyText.Text = Resource.Computer_serial + "：" + machineInformation.SerialNumber;
+    }
+}

@@ -1,0 +1,22 @@
+using Newtonsoft.Json;
+
+namespace QuaroTia.WPF.Service
+{
+    /// <summary>
+    /// JSON names map the backend's snake_case fields.
+    /// </summary>
+    public class VersionModel
+    {
+        [JsonProperty("url")]
+        public string Url { get; set; } = string.Empty;
+
+        [JsonProperty("upgrade_type")]
+        public string UpgradeType { get; set; } = string.Empty;
+
+        [JsonProperty("version_string")]
+        public string VersionString { get; set; } = string.Empty;
+
+        [JsonProperty("version_info")]
+        public string VersionInfo { get; set; } = string.Empty;
+    }
+}

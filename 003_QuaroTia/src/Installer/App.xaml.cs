@@ -1,0 +1,5 @@
+using System.Windows;
+
+namespace QuaroTia.Installer;
+
+public partial class App : Application;
