@@ -1,4 +1,4 @@
-namespace LenovoLegionToolkit.WPF.Resources {
+namespace QuaroTia.WPF.Resources {
     using System;
     
     
@@ -29,7 +29,7 @@ namespace LenovoLegionToolkit.WPF.Resources {
         public static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if ((resourceMan == null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("LenovoLegionToolkit.WPF.Resources.Resource", typeof(Resource).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("QuaroTia.WPF.Resources.Resource", typeof(Resource).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;
@@ -4462,6 +4462,24 @@ namespace LenovoLegionToolkit.WPF.Resources {
         public static string Popup_Block_ComingSoon {
             get {
                 return ResourceManager.GetString("Popup_Block_ComingSoon", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The popup blocker is running..
+        /// </summary>
+        public static string PopupBlockDrawer_ServiceRunning {
+            get {
+                return ResourceManager.GetString("PopupBlockDrawer_ServiceRunning", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The popup blocker is stopped..
+        /// </summary>
+        public static string PopupBlockDrawer_ServiceStopped {
+            get {
+                return ResourceManager.GetString("PopupBlockDrawer_ServiceStopped", resourceCulture);
             }
         }
         
