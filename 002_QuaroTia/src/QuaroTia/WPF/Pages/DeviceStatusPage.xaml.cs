@@ -11,6 +11,9 @@ using System.Windows.Threading;
 using QuaroTia.Lib;
 using QuaroTia.Lib.System;
 using QuaroTia.Lib.Utils;
+using QuaroTia.WPF.Windows;
+using Microsoft.Win32;
+using Directory = System.IO.Directory;
 using DateTime = System.DateTime;
 using FileInfo = System.IO.FileInfo;
 using Process = System.Diagnostics.Process;
@@ -22,9 +25,9 @@ using ThreadPriority = System.Threading.ThreadPriority;
 namespace QuaroTia.WPF.Pages;
 
 /// <summary>
-///     DeviceInfoStatusPage.xaml 的交互逻辑
+///     DeviceStatusPage.xaml 的交互逻辑
 /// </summary>
-public partial class DeviceInfoStatusPage
+public partial class DeviceStatusPage
 {
     private CancellationTokenSource? _cts;
     private DateTime _lastNetworkTime = DateTime.MinValue;
@@ -33,7 +36,7 @@ public partial class DeviceInfoStatusPage
     private long _lastTotalUploadBytes;
     private long _lastTotalDownloadBytes;
 
-    public DeviceInfoStatusPage()
+    public DeviceStatusPage()
     {
         InitializeComponent();
 
@@ -360,6 +363,9 @@ public partial class DeviceInfoStatusPage
 
     private async void DeviceInfoStatusPage_OnLoaded(object sender, RoutedEventArgs e)
     {
+        if (Window.GetWindow(this) is MainWindow mainWindow)
+            mainWindow.RegisterDeviceStatusPage(this);
+
         await RefreshAsync();
     }
 
@@ -369,5 +375,102 @@ public partial class DeviceInfoStatusPage
         var machineInformation = await Compatibility.GetMachineInformationAsync();
         _deviceNameText.Text = machineInformation.Name;
         _warrantyText.Text = Resource.Computer_serial + "：" + machineInformation.SerialNumber;
+    }
+
+    public event EventHandler? OnHardwareInfoRequested;
+    public event EventHandler<List<StartupItem>>? OnStartupInfoRequested;
+    public event EventHandler? OnPopupBlockRequested;
+    public event EventHandler? OnRightClickRequested;
+
+    /// <summary>
+    ///     Reads the startup programs and asks MainWindow to show them in its drawer.
+    /// </summary>
+    public void ShowStartupManagement()
+    {
+        OnStartupInfoRequested?.Invoke(this, StartupItem.LoadAll());
+    }
+
+    /// <summary>
+    ///     A startup program: a Run value in the registry or a file in a Startup folder. Its on/off
+    ///     state is kept where Windows' own startup list keeps it (Explorer\StartupApproved), so the
+    ///     entry itself stays untouched.
+    /// </summary>
+    public class StartupItem
+    {
+        private const string ApprovedPath = @"Software\Microsoft\Windows\CurrentVersion\Explorer\StartupApproved\";
+        private readonly RegistryKey _approvedRoot;
+        private readonly string _approvedKey;
+        private bool _isEnabled;
+
+        private StartupItem(string name, string command, RegistryKey approvedRoot, string approvedKey)
+        {
+            Name = name;
+            Command = command;
+            _approvedRoot = approvedRoot;
+            _approvedKey = approvedKey;
+            // Windows marks an entry off with an odd first byte (03) and on with an even one (02).
+            using var key = approvedRoot.OpenSubKey(ApprovedPath + approvedKey);
+            _isEnabled = key?.GetValue(name) is not byte[] { Length: > 0 } data || data[0] % 2 == 0;
+        }
+
+        public string Name { get; }
+        public string Command { get; }
+
+        public bool IsEnabled
+        {
+            get => _isEnabled;
+            set
+            {
+                // The same 12 bytes Windows writes: the state, then the time it was turned off.
+                var data = new byte[12];
+                data[0] = value ? (byte)2 : (byte)3;
+                if (!value)
+                    BitConverter.GetBytes(DateTime.Now.ToFileTime()).CopyTo(data, 4);
+                try
+                {
+                    using var key = _approvedRoot.CreateSubKey(ApprovedPath + _approvedKey);
+                    key.SetValue(Name, data, RegistryValueKind.Binary);
+                    _isEnabled = value;
+                }
+                catch (Exception ex)
+                {
+                    // Entries of all users need administrator rights; the state stays as it was.
+                    if (Log.Instance.IsTraceEnabled)
+                        Log.Instance.Trace($"Failed to switch startup item {Name}.", ex);
+                }
+            }
+        }
+
+        public static List<StartupItem> LoadAll()
+        {
+            const string run = @"Software\Microsoft\Windows\CurrentVersion\Run";
+            var items = new List<StartupItem>();
+            AddRunValues(items, Registry.CurrentUser, run, "Run");
+            AddRunValues(items, Registry.LocalMachine, run, "Run");
+            AddRunValues(items, Registry.LocalMachine, @"Software\WOW6432Node\Microsoft\Windows\CurrentVersion\Run", "Run32");
+            AddFolder(items, Environment.SpecialFolder.Startup, Registry.CurrentUser);
+            AddFolder(items, Environment.SpecialFolder.CommonStartup, Registry.LocalMachine);
+            return items;
+        }
+
+        private static void AddRunValues(List<StartupItem> items, RegistryKey root, string path, string approvedKey)
+        {
+            using var key = root.OpenSubKey(path);
+            if (key is null)
+                return;
+
+            foreach (var name in key.GetValueNames().Where(n => n.Length > 0))
+                items.Add(new StartupItem(name, key.GetValue(name)?.ToString() ?? string.Empty, root, approvedKey));
+        }
+
+        private static void AddFolder(List<StartupItem> items, Environment.SpecialFolder folder, RegistryKey approvedRoot)
+        {
+            var path = Environment.GetFolderPath(folder);
+            if (!Directory.Exists(path))
+                return;
+
+            foreach (var file in Directory.GetFiles(path).Where(f => !f.EndsWith("desktop.ini", StringComparison.OrdinalIgnoreCase)))
+                items.Add(new StartupItem(Path.GetFileName(file), file, approvedRoot, "StartupFolder"));
+        }
     }
 }

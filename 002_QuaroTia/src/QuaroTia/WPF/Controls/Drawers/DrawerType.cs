@@ -1,0 +1,9 @@
+namespace QuaroTia.WPF.Controls.Drawers;
+
+public enum DrawerType
+{
+    HardwareInfo,
+    PopupBlock,
+    RightClickManagement,
+    StartupManagement,
+}

@@ -1,0 +1,9 @@
+using System.Windows;
+
+namespace QuaroTia.WPF
+{
+    /// <summary>
+    /// A monitor's work area in pixels, its DPI and whether it is the primary one.
+    /// </summary>
+    public readonly record struct ScreenInfo(Rect WorkArea, uint DpiX, uint DpiY, bool IsPrimary);
+}

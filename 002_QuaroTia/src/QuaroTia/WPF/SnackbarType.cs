@@ -1,0 +1,10 @@
+namespace QuaroTia.WPF
+{
+    public enum SnackbarType
+    {
+        Info,
+        Success,
+        Warning,
+        Error,
+    }
+}

@@ -1,0 +1,33 @@
+using System.Windows;
+using System.Windows.Media;
+using QuaroTia.WPF.Windows;
+using Wpf.Ui.Common;
+
+namespace QuaroTia.WPF.Utils
+{
+    /// <summary>
+    /// Shows a message in the main window's snackbar, with an icon and colour for its type.
+    /// </summary>
+    public static class SnackbarHelper
+    {
+        public static Task ShowAsync(string title, string? message = null, SnackbarType type = SnackbarType.Success)
+        {
+            if (Application.Current?.MainWindow is not MainWindow mainWindow)
+                return Task.CompletedTask;
+
+            var (symbol, color) = type switch
+            {
+                SnackbarType.Success => (SymbolRegular.CheckmarkCircle24, Colors.SeaGreen),
+                SnackbarType.Warning => (SymbolRegular.Warning24, Colors.DarkOrange),
+                SnackbarType.Error => (SymbolRegular.ErrorCircle24, Colors.IndianRed),
+                _ => (SymbolRegular.Info24, Colors.DodgerBlue),
+            };
+            mainWindow._snackbarIcon.Symbol = symbol;
+            mainWindow._snackbarIconBorder.Background = new SolidColorBrush(color);
+            mainWindow._snackbarTitle.Text = title;
+            mainWindow._snackbarMessage.Text = message ?? string.Empty;
+            mainWindow._snackbarMessage.Visibility = string.IsNullOrEmpty(message) ? Visibility.Collapsed : Visibility.Visible;
+            return mainWindow.Snackbar.ShowAsync();
+        }
+    }
+}

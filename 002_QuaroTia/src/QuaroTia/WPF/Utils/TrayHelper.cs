@@ -1,0 +1,42 @@
+using System.Windows.Forms;
+using QuaroTia.WPF.Extensions;
+using QuaroTia.WPF.Resources;
+using QuaroTia.WPF.Windows;
+
+namespace QuaroTia.WPF.Utils
+{
+    /// <summary>
+    /// The notification-area icon: a double click or "Open" shows the main window, "Exit" closes it
+    /// for real.
+    /// </summary>
+    public class TrayHelper : IDisposable
+    {
+        private readonly NotifyIcon _notifyIcon;
+
+        public TrayHelper(MainWindow window)
+        {
+            var menu = new ContextMenuStrip();
+            menu.Items.Add(Resource.Open, null, (_, _) => window.BringToForeground());
+            menu.Items.Add(Resource.Exit, null, (_, _) =>
+            {
+                window.SuppressClosingEventHandler = true;
+                window.Close();
+            });
+
+            _notifyIcon = new NotifyIcon
+            {
+                Icon = System.Drawing.Icon.ExtractAssociatedIcon(Environment.ProcessPath!),
+                Text = window.TrayTooltipEnabled ? LocalizedStrings.Get("AppName") : string.Empty,
+                ContextMenuStrip = menu,
+                Visible = true,
+            };
+            _notifyIcon.DoubleClick += (_, _) => window.BringToForeground();
+        }
+
+        public void Dispose()
+        {
+            _notifyIcon.Visible = false;
+            _notifyIcon.Dispose();
+        }
+    }
+}

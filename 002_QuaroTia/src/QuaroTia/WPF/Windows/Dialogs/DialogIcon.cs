@@ -1,0 +1,10 @@
+namespace QuaroTia.WPF.Windows.Dialogs
+{
+    public enum DialogIcon
+    {
+        Question,
+        Info,
+        Warning,
+        Error,
+    }
+}
