@@ -14,6 +14,7 @@ using QuaroTia.WPF.Pages;
 using QuaroTia.WPF.Resources;
 using QuaroTia.WPF.Service;
 using QuaroTia.WPF.Utils;
+using QuaroTia.WPF.Windows.Dashboard;
 using QuaroTia.WPF.Windows.Utils;
 using MaterialDesignThemes.Wpf;
 using Microsoft.Win32;
@@ -154,7 +155,7 @@ namespace QuaroTia.WPF.Windows
                 _popupBlockRules,
                 blockedText,
                 _popupBlockService.IsRunning,
-                toggleCallback: async () =>
+                toggleService: async () =>
                 {
                     if (_popupBlockService.IsRunning)
                         await _popupBlockService.StopAsync();
@@ -164,11 +165,11 @@ namespace QuaroTia.WPF.Windows
                     // by then.
                     _currentPopupBlockDrawer?.UpdateServiceStatus(_popupBlockService.IsRunning);
                 },
-                refreshCallback: () =>
+                refresh: () =>
                 {
                     OpenDrawer(DrawerType.PopupBlock);
                 },
-                resetCallback: () =>
+                reset: () =>
                 {
                     // The count is reset first so the rebuilt drawer shows the new total.
                     _popupBlockService.ResetCount();
@@ -183,7 +184,7 @@ namespace QuaroTia.WPF.Windows
             return new RightClickManagementDrawer(
                 _rightClickItems,
                 enabledCountText,
-                refreshCallback: () =>
+                refresh: () =>
                 {
                     OpenDrawer(DrawerType.RightClickManagement);
                 });
@@ -203,6 +204,24 @@ namespace QuaroTia.WPF.Windows
         }
 
         #endregion
+
+        /// <summary>
+        /// Fills the title bar and the indicators, starts the update checks and the tray icon,
+        /// shows the acceleration ball when it was left on, and opens the dashboard.
+        /// </summary>
+        private void MainWindow_Loaded(object sender, RoutedEventArgs e)
+        {
+            _openLogIndicator.Visibility = Log.Instance.IsTraceEnabled ? Visibility.Visible : Visibility.Collapsed;
+            UpdateUserInfoIndicator();
+            UpdateIndicators();
+            StartAutomaticUpdateChecks();
+            _trayHelper = new TrayHelper(this);
+
+            if (_applicationSettings.Store.AccelerationBallEnabled)
+                ShowAccelerationBall();
+
+            _navigationStore.Navigate("deviceStatus");
+        }
 
         /// <summary>
         /// The size is restored once the handle exists, before the window is first shown.

@@ -5,7 +5,7 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using QuaroTia.WPF.Windows;
+using QuaroTia.WPF.Windows.Dashboard;
 
 namespace QuaroTia.WPF.Controls.Drawers;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using QuaroTia.WPF.Windows;
+using QuaroTia.WPF.Windows.Dashboard;
 
 namespace QuaroTia.WPF.Controls.Drawers;
 
