@@ -1,0 +1,8 @@
+namespace QuaroTia.Lib;
+
+public enum NotificationType
+{
+    UpdateAvailable,
+    ExternalMediaShield,
+    TrustedZone,
+}
