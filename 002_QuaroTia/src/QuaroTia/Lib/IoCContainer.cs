@@ -6,6 +6,7 @@ using QuaroTia.Lib.SoftwareDisabler;
 using QuaroTia.Lib.Utils;
 using QuaroTia.WPF.Configuration;
 using QuaroTia.WPF.Service;
+using QuaroTia.WPF.ViewModels;
 
 namespace QuaroTia.Lib;
 
@@ -35,6 +36,9 @@ public static class IoCContainer
         builder.RegisterType<InfoService>().SingleInstance();
         builder.RegisterType<LoginService>().SingleInstance();
         builder.RegisterType<DriverService>().SingleInstance();
+        builder.RegisterType<HardwareInfoService>().SingleInstance();
+        builder.RegisterType<HardwareInfoViewModel>().SingleInstance();
+        builder.RegisterType<WindowsSecurityService>().SingleInstance();
 
         _container = builder.Build();
     }

@@ -1,5 +1,6 @@
 using System.Windows;
 using QuaroTia.Lib;
+using QuaroTia.Lib.Listeners;
 using QuaroTia.Lib.Messaging;
 using QuaroTia.Lib.Messaging.Messages;
 using QuaroTia.Lib.Utils;
@@ -15,12 +16,19 @@ namespace QuaroTia.WPF
     /// </summary>
     public partial class App : Application
     {
+        private readonly RemovableDriveListener _driveListener = new();
+
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
 
+            Log.Instance.IsTraceEnabled = e.Args.Contains("--trace", StringComparer.OrdinalIgnoreCase);
             IoCContainer.Initialize();
             MessagingCenter.Subscribe<NotificationMessage>(message => Dispatcher.Invoke(() => ShowNotification(message)));
+
+            // A removable drive plugged in while the app runs gets its protection ball.
+            _driveListener.DriveArrived += (_, drive) => Dispatcher.Invoke(() => new UsbProtectionBallWindow(drive.Name, drive.Label).Show());
+            _driveListener.Start();
 
             MainWindow = new MainWindow();
             MainWindow.Show();
