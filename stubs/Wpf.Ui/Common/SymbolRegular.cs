@@ -16,6 +16,7 @@ public enum SymbolRegular
     Globe24,
     Heart24,
     History24,
+    Info24,
     QuestionCircle24,
     ShieldCheckmark24,
     Warning24,

@@ -33,6 +33,7 @@ public class SymbolIcon : TextBlock
         SymbolRegular.Globe24 => "🌐",
         SymbolRegular.Heart24 => "♥",
         SymbolRegular.History24 => "🕘",
+        SymbolRegular.Info24 => "ℹ",
         SymbolRegular.QuestionCircle24 => "❔",
         SymbolRegular.ShieldCheckmark24 => "🛡",
         SymbolRegular.Warning24 => "⚠",

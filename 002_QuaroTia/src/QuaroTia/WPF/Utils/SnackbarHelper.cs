@@ -15,7 +15,7 @@ namespace QuaroTia.WPF.Utils
             if (Application.Current?.MainWindow is not MainWindow mainWindow)
                 return Task.CompletedTask;
 
-            var (symbol, color) = type switch
+            (SymbolRegular symbol, Color color) = type switch
             {
                 SnackbarType.Success => (SymbolRegular.CheckmarkCircle24, Colors.SeaGreen),
                 SnackbarType.Warning => (SymbolRegular.Warning24, Colors.DarkOrange),
