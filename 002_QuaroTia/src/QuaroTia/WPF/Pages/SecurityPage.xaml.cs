@@ -9,10 +9,10 @@ using System.Windows.Media;
 using System.Windows.Media.Effects;
 using System.Windows.Shapes;
 using Wpf.Ui.Common;
-using LenovoLegionToolkit.Lib;
-using LenovoLegionToolkit.Lib.Services;
+using QuaroTia.Lib;
+using QuaroTia.Lib.Services;
 
-namespace LenovoLegionToolkit.WPF.Pages;
+namespace QuaroTia.WPF.Pages;
 
 public partial class SecurityPage : Wpf.Ui.Controls.UiPage
 {
