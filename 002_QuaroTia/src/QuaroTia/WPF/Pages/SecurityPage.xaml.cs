@@ -256,6 +256,10 @@ public partial class SecurityPage : Wpf.Ui.Controls.UiPage
         return card;
     }
 
+    private void IsolatedZoneButton_Click(object sender, RoutedEventArgs e) => NavigationService.Navigate(new IsolatedZonePage());
+
+    private void TrustedZoneButton_Click(object sender, RoutedEventArgs e) => NavigationService.Navigate(new TrustedZonePage());
+
     private void OpenFirewallProtection()
     {
         try
