@@ -145,11 +145,11 @@ public static class QQPathHelper
     /// <summary>
     /// 获取所有缓存子目录的显示名称映射
     /// </summary>
-    public static Dictionary<string, (string title, string details, string type)> GetCacheItemDisplayNames()
+    public static Dictionary<string, (string name, string description, string category)> GetCacheItemDisplayNames()
     {
         // Keys are last path segments, so nt_qq\nt_temp is looked up as nt_temp. Keys match
         // case-sensitively, and the strings are fetched anew on every call.
-        return new Dictionary<string, (string title, string details, string type)>
+        return new Dictionary<string, (string name, string description, string category)>
         {
             { @"nt_temp", (LocalizedStrings.Get("Common_TemporaryFiles"), LocalizedStrings.Get("QQPathHelper_QQRunsTemporaryFiles"), LocalizedStrings.Get("Common_OtherCaches")) },
             { @"nt_data", (LocalizedStrings.Get("QQPathHelper_DataCache"), LocalizedStrings.Get("QQPathHelper_QQDataCache"), LocalizedStrings.Get("Common_OtherCaches")) },
