@@ -1069,6 +1069,10 @@ public partial class CleanPage : Page
         _cleanProgressText.Text = LocalizedStrings.Get("CleanPage_CleanupCompleted");
         _cleanProgress.Value = 100;
 
+        if (skippedFiles > 0)
+            System.Windows.MessageBox.Show((LocalizedStrings.Format("CleanPage_ValueFilesCannotBeCleanedBecauseTheyAreOccupiedOrHave", skippedFiles)
+                + LocalizedStrings.Get("CleanPage_TipSomeSystemFilesRequireAdministratorRightsToDeleteItIs")).Trim(), LocalizedStrings.Get("Common_CleanResults"));
+
         // 计算剩余可清理空间：总空间 - 已清理文件大小
         try
         {
@@ -1794,7 +1798,7 @@ public partial class CleanPage : Page
                         else if (label == LocalizedStrings.Get("CleanPage_TemporaryLogLog"))
                             files = GetFilesToDelete(Path.GetTempPath(), "*.log", 7, CancellationToken.None, System.IO.SearchOption.TopDirectoryOnly);
                         else if (label == LocalizedStrings.Get("CleanPage_BackupFileBak"))
-                            files = GetFilesToDelete(Path.GetTempPath(), "*.bak", 7, CancellationToken.None, System.IO.SearchOption.TopDirectoryOnly);
+                            files = GetFilesToDelete(Path.GetTempPath(), "*.bak", _currentSlideType == "Common" ? 30 : 7, CancellationToken.None, System.IO.SearchOption.TopDirectoryOnly);
                         else if (label == LocalizedStrings.Get("CleanPage_OldVersionFileOld"))
                             files = GetFilesToDelete(Path.GetTempPath(), "*.old", 7, CancellationToken.None, System.IO.SearchOption.TopDirectoryOnly);
                         else if (label == LocalizedStrings.Get("CleanPage_ApplicationLogFile"))
@@ -2025,6 +2029,7 @@ public partial class CleanPage : Page
                 _cleanProgressText.Text = LocalizedStrings.Format("CleanPage_ValueCleaningCompletedFreeValue2MB", cleanLabel, totalCleanedMb);
             });
             await Task.Delay(1500);
+            Dispatcher.Invoke(() => System.Windows.MessageBox.Show(resultMessage, LocalizedStrings.Get("Common_CleanResults")));
         }
         catch (OperationCanceledException)
         {
