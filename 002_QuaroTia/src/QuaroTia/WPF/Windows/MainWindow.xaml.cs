@@ -1017,7 +1017,7 @@ namespace QuaroTia.WPF.Windows
                             // presence is what counts as disabled here.
                             bool isEnabled = subKey.GetValue("Extended") is null;
 
-                            allItems.Add(new RightClickItem
+                            var item = new RightClickItem
                             {
                                 KeyName = keyName,
                                 DisplayName = displayName,
@@ -1025,8 +1025,9 @@ namespace QuaroTia.WPF.Windows
                                 SourceDescription = sourceDesc,
                                 RegistryRoot = rootKey,
                                 RegistrySubPath = shellPath,
-                                IsEnabled = isEnabled,
-                            });
+                            };
+                            item.LoadEnabledState(isEnabled);
+                            allItems.Add(item);
                         }
                         catch
                         {

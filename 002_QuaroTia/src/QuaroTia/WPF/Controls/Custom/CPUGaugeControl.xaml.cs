@@ -90,8 +90,8 @@ public partial class CPUGaugeControl
             var endA = endDeg * Math.PI / 180.0;
 
             var outerGap = 0.018;
-            var startGap = startA + outerGap;
-            var endGap = endA - outerGap;
+            var startGap = startA - outerGap;
+            var endGap = endA + outerGap;
 
             var p = CreateArcPath(cx, cy, outerR, innerR, startGap, endGap);
             p.Fill = new SolidColorBrush(Color.FromRgb(0xD6, 0xDB, 0xE1));

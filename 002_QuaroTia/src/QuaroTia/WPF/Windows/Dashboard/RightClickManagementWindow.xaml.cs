@@ -101,11 +101,8 @@ public partial class RightClickManagementWindow : BaseWindow
                         // 检测是否为扩展菜单项（有 Extended 键表示是扩展菜单项）
                         var hasExtended = subKey.GetValue("Extended") != null;
 
-                        // Initializers run in source order, so the key fields are set before the
-                        // IsEnabled setter runs. With no Extended value, that setter opens the key
-                        // for writing and deletes Extended, and if that fails the entry stays
-                        // shown as disabled.
-                        allItems.Add(new RightClickItem
+                        // The state is loaded without the setter, so loading writes nothing.
+                        var item = new RightClickItem
                         {
                             KeyName = subKeyName,
                             DisplayName = displayName,
@@ -113,9 +110,10 @@ public partial class RightClickManagementWindow : BaseWindow
                             SourceDescription = source,
                             RegistryPath = $@"{root.Name}\{subPath}\{subKeyName}",
                             RegistryRoot = root,
-                            RegistrySubPath = subPath,
-                            IsEnabled = !hasExtended
-                        });
+                            RegistrySubPath = subPath
+                        };
+                        item.LoadEnabledState(!hasExtended);
+                        allItems.Add(item);
                     }
                     catch
                     {
@@ -179,6 +177,8 @@ public class RightClickItem : INotifyPropertyChanged
             }
         }
     }
+
+    internal void LoadEnabledState(bool isEnabled) => _isEnabled = isEnabled;
 
     private bool ApplyRegistryChange(bool enable)
     {
