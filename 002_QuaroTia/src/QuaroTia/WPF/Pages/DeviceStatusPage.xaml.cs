@@ -11,7 +11,10 @@ using System.Windows.Threading;
 using QuaroTia.Lib;
 using QuaroTia.Lib.System;
 using QuaroTia.Lib.Utils;
+using QuaroTia.WPF.Resources;
+using QuaroTia.WPF.Service;
 using QuaroTia.WPF.Windows;
+using QuaroTia.WPF.Windows.Utils;
 using Microsoft.Win32;
 using Directory = System.IO.Directory;
 using DateTime = System.DateTime;
@@ -35,12 +38,34 @@ public partial class DeviceStatusPage
     private System.Diagnostics.PerformanceCounter? _cpuCounter;
     private long _lastTotalUploadBytes;
     private long _lastTotalDownloadBytes;
+    private readonly Lib.Services.PopupBlockService _popupBlockService = IoCContainer.Resolve<Lib.Services.PopupBlockService>();
 
     public DeviceStatusPage()
     {
         InitializeComponent();
 
         IsVisibleChanged += BatteryPage_IsVisibleChanged;
+
+        // Each card opens the page or drawer of its job; the optimize button handles its own click,
+        // so pressing it does not also open the memory page.
+        _deviceNameText.MouseLeftButtonUp += (_, _) => OnHardwareInfoRequested?.Invoke(this, EventArgs.Empty);
+        _warrantyLink.Inlines.Add(LocalizedStrings.Get("DeviceStatusPage_WarrantyExtension"));
+        _warrantyLink.Click += (_, _) => new WarrantyExtensionWindow { Owner = Window.GetWindow(this) }.ShowDialog();
+        _memoryOptimizeButton.Content = LocalizedStrings.Get("DeviceStatusPage_OptimizeMemory");
+        _memoryOptimizeButton.Click += MemoryOptimizeButton_Click;
+        _memoryCard.MouseLeftButtonUp += (_, _) => NavigationService?.Navigate(new SystemMemoryPage());
+        _cpuCard.MouseLeftButtonUp += (_, _) => NavigationService?.Navigate(new CPUUsagePage());
+        _popupBlockCard.MouseLeftButtonUp += (_, _) => OnPopupBlockRequested?.Invoke(this, EventArgs.Empty);
+        _rightClickCard.MouseLeftButtonUp += (_, _) => OnRightClickRequested?.Invoke(this, EventArgs.Empty);
+        _startupCard.MouseLeftButtonUp += (_, _) => ShowStartupManagement();
+    }
+
+    private async void MemoryOptimizeButton_Click(object sender, RoutedEventArgs e)
+    {
+        _memoryOptimizeButton.IsEnabled = false;
+        await MemoryOptimizationService.OptimizeAsync();
+        UpdateMemoryTile();
+        _memoryOptimizeButton.IsEnabled = true;
     }
 
     private async void BatteryPage_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
@@ -114,10 +139,7 @@ public partial class DeviceStatusPage
         _batteryStatusText.Text = batteryInfo.IsCharging ? Resource.Charging : Resource.Use_battery;
 
         // 更新内存信息
-        var memInfo = GetMemoryInfo();
-        _memoryGaugeControl.Value = (int)(memInfo.UsedMemory / memInfo.TotalMemory * 100);
-        _memoryGaugeControl.UsedMemory = memInfo.UsedMemory;
-        _memoryGaugeControl.TotalMemory = memInfo.TotalMemory;
+        UpdateMemoryTile();
 
         // 更新 CPU 信息
         var cpuInfo = GetCPUInfo();
@@ -127,6 +149,17 @@ public partial class DeviceStatusPage
 
         // 更新网络信息
         UpdateNetworkStatus();
+
+        _popupBlockText.Text = _popupBlockService.IsRunning ? Resource.PopupBlockDrawer_ServiceRunning : Resource.PopupBlockDrawer_ServiceStopped;
+        _popupBlockCountText.Text = string.Format(Resource.PopupBlockManage_TotalBlocked, _popupBlockService.TotalBlockedCount);
+    }
+
+    private void UpdateMemoryTile()
+    {
+        var memInfo = GetMemoryInfo();
+        _memoryGaugeControl.Value = (int)(memInfo.UsedMemory / memInfo.TotalMemory * 100);
+        _memoryGaugeControl.UsedMemory = memInfo.UsedMemory;
+        _memoryGaugeControl.TotalMemory = memInfo.TotalMemory;
     }
 
     private (double UsedMemory, double TotalMemory) GetMemoryInfo()
@@ -364,7 +397,15 @@ public partial class DeviceStatusPage
     private async void DeviceInfoStatusPage_OnLoaded(object sender, RoutedEventArgs e)
     {
         if (Window.GetWindow(this) is MainWindow mainWindow)
+        {
             mainWindow.RegisterDeviceStatusPage(this);
+            // The count comes from the loader that fills the right-click drawer.
+            _rightClickCountText.Text = mainWindow.RefreshRightClickItems();
+        }
+
+        _rightClickText.Text = LocalizedStrings.Get("DeviceStatusPage_RightClickMenu");
+        _startupText.Text = LocalizedStrings.Get("DeviceStatusPage_StartupPrograms");
+        _startupCountText.Text = StartupItem.LoadAll().Count.ToString();
 
         await RefreshAsync();
     }

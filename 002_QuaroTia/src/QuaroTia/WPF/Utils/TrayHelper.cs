@@ -1,4 +1,6 @@
 using System.Windows.Forms;
+using QuaroTia.Lib;
+using QuaroTia.Lib.Settings;
 using QuaroTia.WPF.Extensions;
 using QuaroTia.WPF.Resources;
 using QuaroTia.WPF.Windows;
@@ -6,8 +8,8 @@ using QuaroTia.WPF.Windows;
 namespace QuaroTia.WPF.Utils
 {
     /// <summary>
-    /// The notification-area icon: a double click or "Open" shows the main window, "Exit" closes it
-    /// for real.
+    /// The notification-area icon: a double click or "Open" shows the main window, the acceleration
+    /// ball item switches the ball on or off, "Exit" closes the window for real.
     /// </summary>
     public class TrayHelper : IDisposable
     {
@@ -17,6 +19,11 @@ namespace QuaroTia.WPF.Utils
         {
             var menu = new ContextMenuStrip();
             menu.Items.Add(Resource.Open, null, (_, _) => window.BringToForeground());
+            // The one switch for the acceleration ball; its tick follows the saved setting, which
+            // the ball's own Hide clears too.
+            var ballItem = new ToolStripMenuItem(LocalizedStrings.Get("TrayHelper_AccelerationBall"), null, (_, _) => window.ToggleAccelerationBall());
+            menu.Items.Add(ballItem);
+            menu.Opening += (_, _) => ballItem.Checked = IoCContainer.Resolve<ApplicationSettings>().Store.AccelerationBallEnabled;
             menu.Items.Add(Resource.Exit, null, (_, _) =>
             {
                 window.SuppressClosingEventHandler = true;

@@ -334,7 +334,7 @@ namespace QuaroTia.WPF.Windows
         /// <summary>
         /// A null or hidden ball counts as off, so this shows it.
         /// </summary>
-        private void ToggleAccelerationBall()
+        public void ToggleAccelerationBall()
         {
             if (_accelerationBall?.IsVisible == true)
             {
@@ -955,7 +955,7 @@ namespace QuaroTia.WPF.Windows
         /// includes the per-user classes, so one entry can appear under both sources. Unreadable
         /// locations and entries are skipped without error.
         /// </summary>
-        private string RefreshRightClickItems()
+        internal string RefreshRightClickItems()
         {
             _rightClickItems.Clear();
 
