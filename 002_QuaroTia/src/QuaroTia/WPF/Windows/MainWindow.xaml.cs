@@ -334,7 +334,7 @@ namespace QuaroTia.WPF.Windows
         /// <summary>
         /// A null or hidden ball counts as off, so this shows it.
         /// </summary>
-        private void ToggleAccelerationBall()
+        public void ToggleAccelerationBall()
         {
             if (_accelerationBall?.IsVisible == true)
             {
@@ -955,7 +955,7 @@ namespace QuaroTia.WPF.Windows
         /// includes the per-user classes, so one entry can appear under both sources. Unreadable
         /// locations and entries are skipped without error.
         /// </summary>
-        private string RefreshRightClickItems()
+        internal string RefreshRightClickItems()
         {
             _rightClickItems.Clear();
 
@@ -1017,7 +1017,7 @@ namespace QuaroTia.WPF.Windows
                             // presence is what counts as disabled here.
                             bool isEnabled = subKey.GetValue("Extended") is null;
 
-                            allItems.Add(new RightClickItem
+                            var item = new RightClickItem
                             {
                                 KeyName = keyName,
                                 DisplayName = displayName,
@@ -1025,8 +1025,9 @@ namespace QuaroTia.WPF.Windows
                                 SourceDescription = sourceDesc,
                                 RegistryRoot = rootKey,
                                 RegistrySubPath = shellPath,
-                                IsEnabled = isEnabled,
-                            });
+                            };
+                            item.LoadEnabledState(isEnabled);
+                            allItems.Add(item);
                         }
                         catch
                         {
