@@ -418,7 +418,7 @@ public partial class ServicePage : Page, INotifyPropertyChanged
                         {
                             string driverName = obj["AdapterCompatibility"]?.ToString() ?? LocalizedStrings.Get("ServicePage_DisplayAdapterDriver");
                             string driverVersion = obj["DriverVersion"]?.ToString() ?? LocalizedStrings.Get("ServicePage_UnknownVersion");
-                            string driverManufacturer = obj["Manufacturer"]?.ToString() ?? LocalizedStrings.Get("ServicePage_UnknownManufacturer");
+                            string driverManufacturer = obj["AdapterCompatibility"]?.ToString() ?? LocalizedStrings.Get("ServicePage_UnknownManufacturer");
                             string deviceId = obj["DeviceID"]?.ToString() ?? string.Empty;
                             // DriverDate is handed over raw. ParseDate decides whether it can be
                             // shown or becomes the unknown-date text.
@@ -523,7 +523,7 @@ public partial class ServicePage : Page, INotifyPropertyChanged
                             Category = LocalizedStrings.Get("ServicePage_Audio"),
                             DeviceName = obj["ProductName"]?.ToString() ?? obj["Name"]?.ToString() ?? LocalizedStrings.Get("ServicePage_UnknownAudioDevice"),
                             DriverName = LocalizedStrings.Get("ServicePage_AudioDeviceDriver"),
-                            DriverVersion = obj["DriverVersion"]?.ToString() ?? LocalizedStrings.Get("ServicePage_UnknownVersion"),
+                            DriverVersion = LocalizedStrings.Get("ServicePage_UnknownVersion"),
                             Manufacturer = obj["Manufacturer"]?.ToString() ?? LocalizedStrings.Get("ServicePage_UnknownManufacturer"),
                             DeviceID = "Audio_" + obj["DeviceID"]?.ToString(),
                             DriverDate = LocalizedStrings.Get("ServicePage_UnknownDate"),
@@ -541,7 +541,7 @@ public partial class ServicePage : Page, INotifyPropertyChanged
         {
             using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(
                 "root\\CIMV2",
-                "SELECT * FROM Win32_PnPEntity WHERE DeviceClass='AudioEndpoint'"))
+                "SELECT * FROM Win32_PnPEntity WHERE PNPClass='AudioEndpoint'"))
             {
                 foreach (ManagementBaseObject obj in searcher.Get())
                 {
@@ -564,7 +564,7 @@ public partial class ServicePage : Page, INotifyPropertyChanged
                                 Category = LocalizedStrings.Get("ServicePage_Audio"),
                                 DeviceName = deviceName,
                                 DriverName = obj["Description"]?.ToString() ?? LocalizedStrings.Get("ServicePage_AudioEndpointDriver"),
-                                DriverVersion = obj["DriverVersion"]?.ToString() ?? LocalizedStrings.Get("ServicePage_UnknownVersion"),
+                                DriverVersion = LocalizedStrings.Get("ServicePage_UnknownVersion"),
                                 Manufacturer = obj["Manufacturer"]?.ToString() ?? LocalizedStrings.Get("ServicePage_UnknownManufacturer"),
                                 DeviceID = "AudioEndpoint_" + obj["DeviceID"]?.ToString(),
                                 DriverDate = LocalizedStrings.Get("ServicePage_UnknownDate"),
@@ -583,7 +583,7 @@ public partial class ServicePage : Page, INotifyPropertyChanged
         {
             using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(
                 "root\\CIMV2",
-                "SELECT * FROM Win32_PnPEntity WHERE DeviceClass='MEDIA' OR DeviceClass='Audio'"))
+                "SELECT * FROM Win32_PnPEntity WHERE PNPClass='MEDIA' OR PNPClass='Audio'"))
             {
                 foreach (ManagementBaseObject obj in searcher.Get())
                 {
@@ -602,7 +602,7 @@ public partial class ServicePage : Page, INotifyPropertyChanged
                                 Category = LocalizedStrings.Get("ServicePage_Audio"),
                                 DeviceName = deviceName,
                                 DriverName = obj["Description"]?.ToString() ?? LocalizedStrings.Get("ServicePage_AudioDeviceDriver"),
-                                DriverVersion = obj["DriverVersion"]?.ToString() ?? LocalizedStrings.Get("ServicePage_UnknownVersion"),
+                                DriverVersion = LocalizedStrings.Get("ServicePage_UnknownVersion"),
                                 Manufacturer = obj["Manufacturer"]?.ToString() ?? LocalizedStrings.Get("ServicePage_UnknownManufacturer"),
                                 DeviceID = "AudioMedia_" + obj["DeviceID"]?.ToString(),
                                 DriverDate = LocalizedStrings.Get("ServicePage_UnknownDate"),
@@ -694,7 +694,7 @@ public partial class ServicePage : Page, INotifyPropertyChanged
                                 Category = LocalizedStrings.Get("ServicePage_NetworkingAndIO"),
                                 DeviceName = deviceName,
                                 DriverName = deviceDescription,
-                                DriverVersion = obj["DriverVersion"]?.ToString() ?? LocalizedStrings.Get("ServicePage_UnknownVersion"),
+                                DriverVersion = LocalizedStrings.Get("ServicePage_UnknownVersion"),
                                 Manufacturer = obj["Manufacturer"]?.ToString() ?? LocalizedStrings.Get("ServicePage_UnknownManufacturer"),
                                 DeviceID = "Network_" + obj["DeviceID"]?.ToString(),
                                 DriverDate = LocalizedStrings.Get("ServicePage_UnknownDate"),
@@ -713,7 +713,7 @@ public partial class ServicePage : Page, INotifyPropertyChanged
         {
             using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(
                 "root\\CIMV2",
-                "SELECT * FROM Win32_PnPEntity WHERE DeviceClass='Net' OR DeviceClass LIKE '%Network%'"))
+                "SELECT * FROM Win32_PnPEntity WHERE PNPClass='Net' OR PNPClass LIKE '%Network%'"))
             {
                 foreach (ManagementBaseObject obj in searcher.Get())
                 {
@@ -732,7 +732,7 @@ public partial class ServicePage : Page, INotifyPropertyChanged
                                 Category = LocalizedStrings.Get("ServicePage_NetworkingAndIO"),
                                 DeviceName = deviceName,
                                 DriverName = obj["Description"]?.ToString() ?? LocalizedStrings.Get("ServicePage_NetworkAdapterDriver"),
-                                DriverVersion = obj["DriverVersion"]?.ToString() ?? LocalizedStrings.Get("ServicePage_UnknownVersion"),
+                                DriverVersion = LocalizedStrings.Get("ServicePage_UnknownVersion"),
                                 Manufacturer = obj["Manufacturer"]?.ToString() ?? LocalizedStrings.Get("ServicePage_UnknownManufacturer"),
                                 DeviceID = "NetPnP_" + obj["DeviceID"]?.ToString(),
                                 DriverDate = LocalizedStrings.Get("ServicePage_UnknownDate"),
@@ -992,7 +992,7 @@ public partial class ServicePage : Page, INotifyPropertyChanged
                     try
                     {
                         string? deviceName = obj["Name"]?.ToString();
-                        string? deviceClass = obj["DeviceClass"]?.ToString();
+                        string? deviceClass = obj["PNPClass"]?.ToString();
 
                         // Bluetooth entries are exempt only from the "Microsoft" name filter. The
                         // other name filters apply to them as well.
@@ -1024,7 +1024,7 @@ public partial class ServicePage : Page, INotifyPropertyChanged
                             Category = deviceType,
                             DeviceName = deviceName ?? LocalizedStrings.Get("ServicePage_UnknownDevice"),
                             DriverName = obj["Description"]?.ToString() ?? LocalizedStrings.Get("ServicePage_DeviceDriver"),
-                            DriverVersion = obj["DriverVersion"]?.ToString() ?? LocalizedStrings.Get("ServicePage_UnknownVersion"),
+                            DriverVersion = LocalizedStrings.Get("ServicePage_UnknownVersion"),
                             Manufacturer = obj["Manufacturer"]?.ToString() ?? LocalizedStrings.Get("ServicePage_UnknownManufacturer"),
                             DeviceID = "PnP_" + obj["DeviceID"]?.ToString(),
                             DriverDate = LocalizedStrings.Get("ServicePage_UnknownDate"),
@@ -1055,8 +1055,8 @@ public partial class ServicePage : Page, INotifyPropertyChanged
                 return dateTime.ToString("yyyy-MM-dd");
             }
 
-            // WMI返回的字符串格式
-            if (dateObj is string dateStr && DateTime.TryParse(dateStr, out DateTime parsedDate))
+            // WMI返回的字符串格式 (DMTF, e.g. 20230615000000.000000-000: the date is its first eight digits)
+            if (dateObj is string dateStr && DateTime.TryParseExact(dateStr[..8], "yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out DateTime parsedDate))
             {
                 return parsedDate.ToString("yyyy-MM-dd");
             }
