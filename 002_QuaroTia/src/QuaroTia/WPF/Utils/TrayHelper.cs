@@ -6,8 +6,8 @@ using QuaroTia.WPF.Windows;
 namespace QuaroTia.WPF.Utils
 {
     /// <summary>
-    /// The notification-area icon: a double click or "Open" shows the main window, "Exit" closes it
-    /// for real.
+    /// The notification-area icon: a double click or "Open" shows the main window, "Check for updates"
+    /// runs a manual update check, "Exit" closes it for real.
     /// </summary>
     public class TrayHelper : IDisposable
     {
@@ -17,6 +17,13 @@ namespace QuaroTia.WPF.Utils
         {
             var menu = new ContextMenuStrip();
             menu.Items.Add(Resource.Open, null, (_, _) => window.BringToForeground());
+            // The manual check starts before the window shows, so it is not dropped for the automatic
+            // check that showing the window starts; its result appears in the window's snackbar.
+            menu.Items.Add(Resource.SettingsPage_CheckUpdatesButton_Content, null, (_, _) =>
+            {
+                window.CheckForUpdates2(true);
+                window.BringToForeground();
+            });
             menu.Items.Add(Resource.Exit, null, (_, _) =>
             {
                 window.SuppressClosingEventHandler = true;
