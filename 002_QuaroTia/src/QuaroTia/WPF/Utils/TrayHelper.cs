@@ -9,7 +9,8 @@ namespace QuaroTia.WPF.Utils
 {
     /// <summary>
     /// The notification-area icon: a double click or "Open" shows the main window, the acceleration
-    /// ball item switches the ball on or off, "Exit" closes the window for real.
+    /// ball item switches the ball on or off, "Check for updates" runs a manual update check, "Exit"
+    /// closes the window for real.
     /// </summary>
     public class TrayHelper : IDisposable
     {
@@ -24,6 +25,13 @@ namespace QuaroTia.WPF.Utils
             var ballItem = new ToolStripMenuItem(LocalizedStrings.Get("TrayHelper_AccelerationBall"), null, (_, _) => window.ToggleAccelerationBall());
             menu.Items.Add(ballItem);
             menu.Opening += (_, _) => ballItem.Checked = IoCContainer.Resolve<ApplicationSettings>().Store.AccelerationBallEnabled;
+            // The manual check starts before the window shows, so it is not dropped for the automatic
+            // check that showing the window starts; its result appears in the window's snackbar.
+            menu.Items.Add(Resource.SettingsPage_CheckUpdatesButton_Content, null, (_, _) =>
+            {
+                window.CheckForUpdates2(true);
+                window.BringToForeground();
+            });
             menu.Items.Add(Resource.Exit, null, (_, _) =>
             {
                 window.SuppressClosingEventHandler = true;
