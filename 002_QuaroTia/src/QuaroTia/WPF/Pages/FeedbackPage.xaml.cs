@@ -270,9 +270,15 @@ namespace QuaroTia.WPF.Pages
             fileContent.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
             form.Add(fileContent, "file", Path.GetFileName(path));
             using var response = await HttpClient.PostAsync($"{ApiBaseUrl}/feedback/upload", form);
-            // If no URL is found, the submit is aborted instead of sending an empty attachment
-            // entry.
-            var url = FeedbackReplies.UploadedUrl(await EnsureSuccessAsync(response));
+            var content = await EnsureSuccessAsync(response);
+            var json = ParseJson(content);
+            // Servers may wrap results in a "data" envelope or return them directly. Fall back to
+            // the root token when there is no "data" key.
+            var data = (json as JObject)?["data"] ?? json;
+            // The upload response shape varies, so accept either a bare string or the first
+            // non-blank of several known keys. If none is found, the submit is aborted instead of
+            // sending an empty attachment entry.
+            var url = data?.Type == JTokenType.String ? data.Value<string>() : FirstString(data, "url", "fileUrl", "fileURL", "link", "path", "src", "fullPath", "fileName");
             if (string.IsNullOrWhiteSpace(url))
                 throw new InvalidOperationException(LocalizedStrings.Format("FeedbackPage_FileUploadedButNoUrlReturned", Path.GetFileName(path)));
             return url;
@@ -285,7 +291,12 @@ namespace QuaroTia.WPF.Pages
             {
                 var snCode = Uri.EscapeDataString(GetSerialNumber());
                 using var response = await HttpClient.GetAsync($"{ApiBaseUrl}/feedback/list?pageNum=1&pageSize=50&snCode={snCode}");
-                var rows = FeedbackReplies.Rows(await EnsureSuccessAsync(response));
+                var content = await EnsureSuccessAsync(response);
+                var json = ParseJson(content);
+                var data = (json as JObject)?["data"] ?? json;
+                // The list may arrive as "rows", "records", "list" or as a bare array. Any other
+                // shape yields an empty list and the empty state, not an error.
+                var rows = data as JArray ?? data?["rows"] as JArray ?? data?["records"] as JArray ?? data?["list"] as JArray ?? new JArray();
                 FeedbackRecords.Clear();
                 foreach (var item in rows.OfType<JObject>())
                     FeedbackRecords.Add(FeedbackRecordItem.FromJson(item));
@@ -401,7 +412,32 @@ namespace QuaroTia.WPF.Pages
                 return content;
             // A "msg" or "message" from the error body is preferred. Otherwise, for example, a 502
             // becomes the localized message carrying 502.
-            throw new HttpRequestException(FeedbackReplies.FirstString(FeedbackReplies.ParseJson(content), "msg", "message") ?? LocalizedStrings.Format("FeedbackPage_RequestFailedHttp", (int)response.StatusCode));
+            throw new HttpRequestException(FirstString(ParseJson(content), "msg", "message") ?? LocalizedStrings.Format("FeedbackPage_RequestFailedHttp", (int)response.StatusCode));
+        }
+
+        private static JToken? ParseJson(string value)
+        {
+            try
+            {
+                return JToken.Parse(value);
+            }
+            catch (JsonReaderException)
+            {
+                return null;
+            }
+        }
+
+        private static string? FirstString(JToken? token, params string[] names)
+        {
+            if (token == null)
+                return null;
+            foreach (var name in names)
+            {
+                var value = token[name]?.Value<string>();
+                if (!string.IsNullOrWhiteSpace(value))
+                    return value;
+            }
+            return null;
         }
 
         private static string GetSerialNumber()
@@ -432,6 +468,11 @@ namespace QuaroTia.WPF.Pages
         {
             var clean = value.Split(['?', '#'])[0];
             return VideoExtensions.Contains(Path.GetExtension(clean), StringComparer.OrdinalIgnoreCase);
+        }
+
+        private static string MakeAbsoluteUrl(string value)
+        {
+            return Uri.TryCreate(value, UriKind.Absolute, out var uri) ? uri.ToString() : new Uri(new Uri(ApiBaseUrl), value).ToString();
         }
 
         private static IEnumerable<T> FindVisualChildren<T>(DependencyObject root) where T : DependencyObject
@@ -469,16 +510,90 @@ namespace QuaroTia.WPF.Pages
 
             public static FeedbackRecordItem FromJson(JObject value)
             {
-                var record = FeedbackRecord.FromJson(value);
+                var contactType = value.Value<string>("contactType");
+                var contact = value.Value<string>("contact");
+                var snCode = value.Value<string>("snCode");
                 return new FeedbackRecordItem
                 {
-                    FeedbackType = record.FeedbackType,
-                    Feedback = record.Feedback,
-                    DisplayTime = record.DisplayTime,
-                    ContactDisplay = record.ContactDisplay,
-                    SnDisplay = record.SnDisplay,
-                    Attachments = record.Attachments.Select(url => new FeedbackAttachmentItem(url, IsVideo(url))).ToList()
+                    FeedbackType = LocalizeFeedbackType(value.Value<string>("feedbackType")),
+                    Feedback = value.Value<string>("feedback") ?? string.Empty,
+                    DisplayTime = FormatDate(value.Value<string>("createTime")),
+                    ContactDisplay = string.IsNullOrWhiteSpace(contactType) || string.IsNullOrWhiteSpace(contact) ? string.Empty : $"{LocalizeContactType(contactType)}：{contact}",
+                    SnDisplay = string.IsNullOrWhiteSpace(snCode) ? string.Empty : $"SN：{snCode}",
+                    Attachments = ParseAttachments(value["attachment"])
                 };
+            }
+
+            /// <summary>
+            /// The keys match the Tag values of the XAML radio buttons. Null or empty maps to the
+            /// default category, and unknown values are shown as stored.
+            /// </summary>
+            private static string LocalizeFeedbackType(string? value) =>
+                value switch
+                {
+                    "问题反馈" or "" or null => LocalizedStrings.Get("FeedbackPage_ProblemFeedback"),
+                    "设备状态" => LocalizedStrings.Get("Common_DeviceStatus"),
+                    "安全防护" => LocalizedStrings.Get("Common_SecurityProtection"),
+                    "空间清理" => LocalizedStrings.Get("Common_SpaceClearing"),
+                    "原厂驱动" => LocalizedStrings.Get("FeedbackPage_OriginalDriver"),
+                    "功能建议" => LocalizedStrings.Get("FeedbackPage_FeatureSuggestions"),
+                    "其他" => LocalizedStrings.Get("FeedbackPage_Other"),
+                    _ => value
+                };
+
+            /// <summary>
+            /// Unknown contact types, including "QQ", are shown as stored.
+            /// </summary>
+            private static string LocalizeContactType(string value) =>
+                value switch
+                {
+                    "微信" => LocalizedStrings.Get("FeedbackPage_WeChat"),
+                    "手机" => LocalizedStrings.Get("FeedbackPage_CellPhone"),
+                    "邮箱" => LocalizedStrings.Get("FeedbackPage_Mail"),
+                    _ => value
+                };
+
+            /// <summary>
+            /// Attachments may be a JSON array of strings or objects, a string containing a JSON
+            /// array, or a plain comma-separated string.
+            /// </summary>
+            private static List<FeedbackAttachmentItem> ParseAttachments(JToken? value)
+            {
+                IEnumerable<string> urls = Array.Empty<string>();
+                if (value is JArray array)
+                    urls = array.Select(item => item.Type == JTokenType.String ? item.Value<string>() : FirstString(item, "url", "fileUrl", "link", "path"))
+                        .OfType<string>();
+                else if (value?.Type == JTokenType.String)
+                {
+                    var raw = value.Value<string>()?.Trim() ?? string.Empty;
+                    try
+                    {
+                        urls = JArray.Parse(raw).Select(item => item.Type == JTokenType.String ? item.Value<string>() : FirstString(item, "url", "fileUrl", "link", "path"))
+                            .OfType<string>();
+                    }
+                    catch (JsonReaderException)
+                    {
+                        // A string that is not a JSON array is treated as a comma list. Blank
+                        // entries are removed and the rest are trimmed.
+                        urls = raw.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+                    }
+                }
+                // IsVideo checks the raw value, while the URL is made absolute first so it can be
+                // loaded and previewed.
+                return urls.Where(url => !string.IsNullOrWhiteSpace(url))
+                    .Select(url => new FeedbackAttachmentItem(MakeAbsoluteUrl(url), IsVideo(url)))
+                    .ToList();
+            }
+
+            private static string FormatDate(string? value)
+            {
+                if (string.IsNullOrWhiteSpace(value))
+                    return string.Empty;
+                // The date is parsed in the current culture. "2024-03-05 08:07:09" displays as
+                // "2024/3/5 08:07:09", and unparseable text is shown as-is.
+                return DateTime.TryParse(value, System.Globalization.CultureInfo.CurrentCulture, System.Globalization.DateTimeStyles.AssumeLocal, out var date)
+                    ? date.ToString("yyyy/M/d HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture)
+                    : value;
             }
         }
 
