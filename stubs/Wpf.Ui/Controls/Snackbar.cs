@@ -9,7 +9,7 @@ public class Snackbar : ContentControl
     public static readonly DependencyProperty TimeoutProperty = DependencyProperty.Register(
         nameof(Timeout), typeof(int), typeof(Snackbar), new PropertyMetadata(2000));
 
-    // Each Show bumps this, so the delay of an earlier Show does not hide a later one.
+    // Each ShowAsync bumps this, so the delay of an earlier call does not hide a later one.
     private int _showCount;
 
     static Snackbar()
