@@ -6,6 +6,8 @@ using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.StaticFiles;
 
 var builder = WebApplication.CreateBuilder(args);
+// The feedback page uploads attachments of up to 50 MiB; the room above that is for the multipart framing.
+builder.WebHost.ConfigureKestrel(options => options.Limits.MaxRequestBodySize = 64 * 1024 * 1024);
 var app = builder.Build();
 
 var update = builder.Configuration.GetSection("Update");

@@ -1,17 +1,26 @@
 using System.Windows;
 using System.Windows.Media;
 using QuaroTia.WPF.Windows;
+using QuaroTia.WPF.Windows.Utils;
 using Wpf.Ui.Common;
 
 namespace QuaroTia.WPF.Utils
 {
     /// <summary>
-    /// Shows a message in the main window's snackbar, with an icon and colour for its type.
+    /// Shows a message in the main window's snackbar (the sign-in window's while that is open), with an
+    /// icon and colour for its type.
     /// </summary>
     public static class SnackbarHelper
     {
         public static Task ShowAsync(string title, string? message = null, SnackbarType type = SnackbarType.Success)
         {
+            // The modal sign-in dialog covers the main window, so while it is open its own snackbar shows the text.
+            if (Application.Current?.Windows.OfType<LoginWindow>().FirstOrDefault() is { } loginWindow)
+            {
+                loginWindow._snackBar.Content = string.IsNullOrEmpty(message) ? title : $"{title}\n{message}";
+                return loginWindow._snackBar.ShowAsync();
+            }
+
             if (Application.Current?.MainWindow is not MainWindow mainWindow)
                 return Task.CompletedTask;
 

@@ -372,12 +372,15 @@ namespace QuaroTia.WPF.Windows
         /// <summary>
         /// Every time the window becomes visible, an update check is started. It still passes
         /// through the in-progress flag and the ShouldCheck throttle. The task is not awaited.
+        /// Shown again from the tray, the window also leaves SendToTray's efficiency mode.
         /// </summary>
         private void MainWindow_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             if (!IsVisible)
                 return;
 
+            if (WindowState != WindowState.Minimized)
+                SetEfficiencyMode(false);
             CheckForUpdates2Async();
         }
 
