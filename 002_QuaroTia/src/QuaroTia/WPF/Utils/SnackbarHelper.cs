@@ -7,8 +7,8 @@ using Wpf.Ui.Common;
 namespace QuaroTia.WPF.Utils
 {
     /// <summary>
-    /// Shows a message in the main window's snackbar (the sign-in window's while that is open), with an
-    /// icon and colour for its type.
+    /// Shows a message in the main window's snackbar, with an icon and colour for its type; while the
+    /// sign-in window is open, as plain text in that window's snackbar.
     /// </summary>
     public static class SnackbarHelper
     {
