@@ -308,6 +308,9 @@ public partial class MainWindow : Window
         const ProcessWindowStyle style = ProcessWindowStyle.Hidden;
 
         builder.AppendLine("@echo off");
+        // The script is written as UTF-8 (Encoding.Default), so cmd is switched to that code page
+        // before it reads the path; in the console's own code page a non-ASCII path is garbled.
+        builder.AppendLine("chcp 65001 >nul");
         // Quoting the whole assignment keeps spaces and special characters in the path out of the
         // value boundaries.
         builder.AppendLine($"set \"target={installedPath}\"");

@@ -179,8 +179,9 @@ public partial class MainWindow : Window
     /// <summary>
     /// Normalises the path so it always ends in the install folder name. It trims whitespace and
     /// trailing separators, then appends the name unless the last segment already matches it,
-    /// ignoring case. For example, "C:\Tools\" becomes "C:\Tools\QuaroTia", and "C:\Tools\quarotia"
-    /// is kept as typed. Blank or separator-only input returns "".
+    /// ignoring case. For example, "C:\Tools\" becomes "C:\Tools\QuaroTia", "D:\" becomes
+    /// "D:\QuaroTia", and "C:\Tools\quarotia" is kept as typed. Blank or separator-only input
+    /// returns "".
     /// </summary>
     private static string EnsureInstallFolder(string path)
     {
@@ -188,6 +189,13 @@ public partial class MainWindow : Window
         if (string.IsNullOrEmpty(trimmed))
         {
             return trimmed;
+        }
+
+        // A drive root gets its separator back; "D:" alone would make the combined path relative
+        // to that drive's current folder.
+        if (trimmed.EndsWith(Path.VolumeSeparatorChar))
+        {
+            trimmed += Path.DirectorySeparatorChar;
         }
 
         if (string.Equals(Path.GetFileName(trimmed), InstallFolderName, StringComparison.OrdinalIgnoreCase))

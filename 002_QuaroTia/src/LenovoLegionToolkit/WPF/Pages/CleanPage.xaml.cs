@@ -855,10 +855,10 @@ public partial class CleanPage : Page
         // 开始清理
         _cleanProgressText.Text = "正在清理...";
 
+        int deletedCount = 0;
         await Task.Run(() =>
         {
             int totalFiles = filesToDelete.Count;
-            int deletedCount = 0;
 
             foreach (var file in filesToDelete)
             {
@@ -903,7 +903,7 @@ public partial class CleanPage : Page
         if (skippedFiles > 0)
         {
             MessageBox.Show(
-                $"已成功清理 {filesToDelete.Count - skippedFiles} 个文件，\n{skippedFiles} 个文件因被占用或权限不足无法清理。\n\n提示：部分系统文件需要管理员权限才能删除，\n建议以管理员身份运行程序以获得更好的清理效果。",
+                $"已成功清理 {deletedCount} 个文件，\n{skippedFiles} 个文件因被占用或权限不足无法清理。\n\n提示：部分系统文件需要管理员权限才能删除，\n建议以管理员身份运行程序以获得更好的清理效果。",
                 "清理结果");
         }
 
@@ -1423,13 +1423,12 @@ public partial class CleanPage : Page
                                 {
                                     if (File.Exists(file))
                                     {
-                                        var fileInfo = new FileInfo(file);
+                                        // The length is read before the delete, while the file
+                                        // still exists.
+                                        var fileSize = new FileInfo(file).Length;
                                         File.Delete(file);
                                         cleanedFiles++;
-                                        // The length is read after the delete. FileInfo keeps the
-                                        // size it cached when File.Exists ran, so the count still
-                                        // gets the size from before the delete.
-                                        totalCleanedBytes += fileInfo.Length;
+                                        totalCleanedBytes += fileSize;
                                     }
                                 }
                                 catch (UnauthorizedAccessException) { skippedFiles++; }
@@ -1451,10 +1450,10 @@ public partial class CleanPage : Page
                         {
                             if (File.Exists(file))
                             {
-                                var fileInfo = new FileInfo(file);
+                                var fileSize = new FileInfo(file).Length;
                                 File.Delete(file);
                                 cleanedFiles++;
-                                totalCleanedBytes += fileInfo.Length;
+                                totalCleanedBytes += fileSize;
                             }
                         }
                         catch (UnauthorizedAccessException) { skippedFiles++; }
@@ -1764,6 +1763,9 @@ public partial class CleanPage : Page
 
             Dispatcher.Invoke(() =>
             {
+                // A scan that ends after another panel was opened is dropped, so its rows never
+                // replace that panel's.
+                if (_currentSlideType != "DiskC") return;
                 // The list is swapped and redrawn on the UI thread. Handlers that read it there
                 // never see a half-built list.
                 _slideItems = items;
@@ -1830,6 +1832,7 @@ public partial class CleanPage : Page
 
             Dispatcher.Invoke(() =>
             {
+                if (_currentSlideType != "Common") return;
                 _slideItems = items;
                 RenderSlideItems();
             });
@@ -1928,10 +1931,11 @@ public partial class CleanPage : Page
 
             Dispatcher.Invoke(() =>
             {
+                if (_currentSlideType != "LargeFile") return;
                 _slideItems = items;
                 RenderSlideItems();
                 // 计算并更新总大小显示
-                var total = items.Sum(i => i.SizeBytes);
+                var total = GetCheckedSize();
                 UpdateSlideTotalSize(total);
             });
         });
@@ -2010,10 +2014,11 @@ public partial class CleanPage : Page
 
             Dispatcher.Invoke(() =>
             {
+                if (_currentSlideType != "SoftwareUninstall") return;
                 _slideItems = items;
                 RenderSlideItems();
                 // 计算可释放的总空间
-                var total = items.Sum(i => i.SizeBytes);
+                var total = GetCheckedSize();
                 UpdateSlideTotalSize(total);
             });
         });
@@ -2025,20 +2030,17 @@ public partial class CleanPage : Page
 
         _slideItemsPanel.Children.Clear();
         long totalSize = 0;
-        // Starting at -1 makes sure the first item always gets a header. IndexOf returns -1 for
-        // any category not in the list, so the first unlisted category would not trigger one.
-        int lastCategoryIndex = -1;
-        // Only the two C-drive categories are ranked. Categories from other panels all map to -1.
-        // A header then appears only where the index changes, so consecutive unlisted categories
-        // share the first one's header.
+        // A header is added wherever the category changes, starting with the first item. Only
+        // the two C-drive categories are ranked; their index sets the header's top margin.
+        string? lastCategory = null;
         string[] categoryOrder = { "系统垃圾", "用户垃圾" };
 
         foreach (var item in _slideItems)
         {
             int catIndex = Array.IndexOf(categoryOrder, item.Category);
-            if (catIndex != lastCategoryIndex)
+            if (item.Category != lastCategory)
             {
-                lastCategoryIndex = catIndex;
+                lastCategory = item.Category;
                 var catLabel = new TextBlock
                 {
                     Text = item.Category,
@@ -2052,11 +2054,11 @@ public partial class CleanPage : Page
 
             var card = CreateSlideItemCard(item);
             _slideItemsPanel.Children.Add(card);
-            totalSize += item.SizeBytes;
+            if (item.IsChecked)
+                totalSize += item.SizeBytes;
         }
 
-        // After a full redraw this shows the size of all rows, not just the checked ones. A later
-        // checkbox change replaces it with the checked total.
+        // After a full redraw this shows the size of the checked rows, as a checkbox change does.
         UpdateSlideTotalSize(totalSize);
     }
 
@@ -2188,8 +2190,8 @@ public partial class CleanPage : Page
                 if (item.SizeBytes > 0)
                     item.IsChecked = checkAll;
             }
-            // A full redraw rebuilds every card from the updated flags. It also resets the footer
-            // to the all-rows total, not the checked total.
+            // A full redraw rebuilds every card from the updated flags and sets the footer to the
+            // checked total.
             RenderSlideItems();
         }
     }
@@ -2288,6 +2290,12 @@ public partial class CleanPage : Page
                                 int endQuote = uninstallCmd.IndexOf("\" ", StringComparison.Ordinal);
                                 uninstallCmd = uninstallCmd.Substring(1, endQuote - 1);
                                 arguments = item.FilePath.Substring(endQuote + 2);
+                            }
+                            else if (uninstallCmd.IndexOf(".exe ", StringComparison.OrdinalIgnoreCase) is var exeEnd and > 0)
+                            {
+                                // 不带引号的命令，如 C:\Program Files\App\uninstall.exe /S 或 msiexec.exe /x{GUID}
+                                uninstallCmd = item.FilePath[..(exeEnd + 4)];
+                                arguments = item.FilePath[(exeEnd + 5)..];
                             }
                             else if (uninstallCmd.Contains(".msi") || uninstallCmd.Contains("MsiExec"))
                             {
@@ -2413,7 +2421,7 @@ public partial class CleanPage : Page
                             filesToDelete = GetFilesToDelete(Path.GetTempPath(), "*.log", 7);
                             break;
                         case "备份文件(.bak)":
-                            filesToDelete = GetFilesToDelete(Path.GetTempPath(), "*.bak", 7);
+                            filesToDelete = GetFilesToDelete(Path.GetTempPath(), "*.bak", _currentSlideType == "Common" ? 30 : 7);
                             break;
                         case "旧版本文件(.old)":
                             filesToDelete = GetFilesToDelete(Path.GetTempPath(), "*.old", 7);
@@ -2488,11 +2496,11 @@ public partial class CleanPage : Page
                             {
                                 var fileInfo = new FileInfo(file);
                                 // The size is read before the delete because the file is gone
-                                // afterwards. If the delete then fails, these bytes are still
-                                // counted while the file is counted as skipped.
-                                totalCleanedBytes += fileInfo.Length;
+                                // afterwards, and counted only once the delete has succeeded.
+                                var fileSize = fileInfo.Length;
                                 File.Delete(file);
                                 cleanedFiles++;
+                                totalCleanedBytes += fileSize;
                             }
                         }
                         catch (UnauthorizedAccessException) { skippedFiles++; }

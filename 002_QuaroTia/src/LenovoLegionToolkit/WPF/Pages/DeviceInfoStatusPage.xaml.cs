@@ -36,13 +36,18 @@ public partial class DeviceInfoStatusPage
             // Cancel first, then wait for the loop to finish before disposing the counter. That
             // way no pending tick reads the counter, or creates a new one, after the page is
             // hidden.
-            if (_cts is not null)
-                await _cts.CancelAsync();
+            // The fields are cleared before the waits, so a loop started by showing the page
+            // again meanwhile keeps its source and task, and the next hide stops that one.
+            var cts = _cts;
+            var refreshTask = _refreshTask;
             _cts = null;
-
-            if (_refreshTask is not null)
-                await _refreshTask;
             _refreshTask = null;
+
+            if (cts is not null)
+                await cts.CancelAsync();
+
+            if (refreshTask is not null)
+                await refreshTask;
 
             _cpuCounter?.Dispose();
             _cpuCounter = null;
@@ -188,8 +193,8 @@ public partial class DeviceInfoStatusPage
         }
         catch
         {
-            // 只有当所有方法都失败时，才使用示例值
-            return (Usage: 4, Frequency: 2.0, Temperature: 39);
+            // Without a reading the gauges show zero rather than made-up values.
+            return (Usage: 0, Frequency: 0, Temperature: 0);
         }
     }
 
@@ -211,7 +216,7 @@ public partial class DeviceInfoStatusPage
         catch
         {
         }
-        return 2.0; // 默认值
+        return 0; // no reading
     }
 
     private int GetCPUTemperature()
@@ -233,7 +238,7 @@ public partial class DeviceInfoStatusPage
         catch
         {
         }
-        return 39; // 默认值
+        return 0; // no reading
     }
 
     private (double Upload, double Download, string BestInterfaceName) GetNetworkRates()
@@ -353,8 +358,9 @@ public partial class DeviceInfoStatusPage
         {
             // 使用WMI获取更友好的网络接口名称
             string wmiScope = @"root\CIMV2";
-            string wmiQuery = "SELECT * FROM Win32_NetworkAdapter WHERE InterfaceIndex = '";
-            // The last '_'-separated part of the Id is used as the InterfaceIndex value.
+            string wmiQuery = "SELECT * FROM Win32_NetworkAdapter WHERE GUID = '";
+            // The last '_'-separated part of the Id (on Windows the whole Id, a GUID) is used as
+            // the adapter's GUID value.
             // Backslashes and single quotes are escaped so the value stays inside the quoted WQL
             // literal.
             string[] interfaceIdParts = interfaceId.Split('_');

@@ -271,8 +271,9 @@ namespace LenovoLegionToolkit.WPF.Pages
                 drivers.AddRange(pnpDrivers);
                 drivers.AddRange(otherDevices);
 
-                // 按设备ID去重
-                return drivers.DistinctBy(d => d.DeviceID).ToList();
+                // 按设备ID去重: each source prefixes the WMI id with its own name, so the id after the
+                // first '_' is compared, and the same device from several sources is listed once.
+                return drivers.DistinctBy(d => d.DeviceID[(d.DeviceID.IndexOf('_') + 1)..]).ToList();
             }
             catch (Exception ex)
             {
@@ -349,7 +350,7 @@ namespace LenovoLegionToolkit.WPF.Pages
                             DeviceName = name,
                             DriverName = obj["AdapterCompatibility"]?.ToString() ?? "显示适配器驱动",
                             DriverVersion = obj["DriverVersion"]?.ToString() ?? "未知版本",
-                            Manufacturer = obj["Manufacturer"]?.ToString() ?? "未知厂商",
+                            Manufacturer = obj["AdapterCompatibility"]?.ToString() ?? "未知厂商",
                             DeviceID = "Video_" + obj["DeviceID"]?.ToString(),
                             DriverDate = ParseDate(obj["DriverDate"]),
                             Status = DriverStatus.Normal
@@ -420,7 +421,7 @@ namespace LenovoLegionToolkit.WPF.Pages
                             Category = "音频",
                             DeviceName = obj["ProductName"]?.ToString() ?? obj["Name"]?.ToString() ?? "未知音频设备",
                             DriverName = "音频设备驱动",
-                            DriverVersion = obj["DriverVersion"]?.ToString() ?? "未知版本",
+                            DriverVersion = "未知版本",
                             Manufacturer = obj["Manufacturer"]?.ToString() ?? "未知厂商",
                             DeviceID = "Audio_" + obj["DeviceID"]?.ToString(),
                             DriverDate = "未知日期",
@@ -436,7 +437,7 @@ namespace LenovoLegionToolkit.WPF.Pages
             try
             {
                 using var searcher = new ManagementObjectSearcher("root\\CIMV2", 
-                    "SELECT * FROM Win32_PnPEntity WHERE DeviceClass='AudioEndpoint'");
+                    "SELECT * FROM Win32_PnPEntity WHERE PNPClass='AudioEndpoint'");
                 
                 foreach (ManagementObject obj in searcher.Get())
                 {
@@ -453,7 +454,7 @@ namespace LenovoLegionToolkit.WPF.Pages
                                 Category = "音频",
                                 DeviceName = name,
                                 DriverName = obj["Description"]?.ToString() ?? "音频端点驱动",
-                                DriverVersion = obj["DriverVersion"]?.ToString() ?? "未知版本",
+                                DriverVersion = "未知版本",
                                 Manufacturer = obj["Manufacturer"]?.ToString() ?? "未知厂商",
                                 DeviceID = "AudioEndpoint_" + obj["DeviceID"]?.ToString(),
                                 DriverDate = "未知日期",
@@ -470,7 +471,7 @@ namespace LenovoLegionToolkit.WPF.Pages
             try
             {
                 using var searcher = new ManagementObjectSearcher("root\\CIMV2", 
-                    "SELECT * FROM Win32_PnPEntity WHERE DeviceClass='MEDIA' OR DeviceClass='Audio'");
+                    "SELECT * FROM Win32_PnPEntity WHERE PNPClass='MEDIA' OR PNPClass='Audio'");
                 
                 foreach (ManagementObject obj in searcher.Get())
                 {
@@ -488,7 +489,7 @@ namespace LenovoLegionToolkit.WPF.Pages
                                 Category = "音频",
                                 DeviceName = name,
                                 DriverName = obj["Description"]?.ToString() ?? "音频设备驱动",
-                                DriverVersion = obj["DriverVersion"]?.ToString() ?? "未知版本",
+                                DriverVersion = "未知版本",
                                 Manufacturer = obj["Manufacturer"]?.ToString() ?? "未知厂商",
                                 DeviceID = "AudioMedia_" + obj["DeviceID"]?.ToString(),
                                 DriverDate = "未知日期",
@@ -572,7 +573,7 @@ namespace LenovoLegionToolkit.WPF.Pages
                             Category = "联网和I/O",
                             DeviceName = name,
                             DriverName = desc,
-                            DriverVersion = obj["DriverVersion"]?.ToString() ?? "未知版本",
+                            DriverVersion = "未知版本",
                             Manufacturer = obj["Manufacturer"]?.ToString() ?? "未知厂商",
                             DeviceID = "Network_" + obj["DeviceID"]?.ToString(),
                             DriverDate = "未知日期",
@@ -588,7 +589,7 @@ namespace LenovoLegionToolkit.WPF.Pages
             try
             {
                 using var searcher = new ManagementObjectSearcher("root\\CIMV2", 
-                    "SELECT * FROM Win32_PnPEntity WHERE DeviceClass='Net' OR DeviceClass LIKE '%Network%'");
+                    "SELECT * FROM Win32_PnPEntity WHERE PNPClass='Net' OR PNPClass LIKE '%Network%'");
                 
                 foreach (ManagementObject obj in searcher.Get())
                 {
@@ -606,7 +607,7 @@ namespace LenovoLegionToolkit.WPF.Pages
                                 Category = "联网和I/O",
                                 DeviceName = name,
                                 DriverName = obj["Description"]?.ToString() ?? "网络适配器驱动",
-                                DriverVersion = obj["DriverVersion"]?.ToString() ?? "未知版本",
+                                DriverVersion = "未知版本",
                                 Manufacturer = obj["Manufacturer"]?.ToString() ?? "未知厂商",
                                 DeviceID = "NetPnP_" + obj["DeviceID"]?.ToString(),
                                 DriverDate = "未知日期",
@@ -772,20 +773,20 @@ namespace LenovoLegionToolkit.WPF.Pages
 
                         // 根据设备类别分类
                         var category = "其他设备";
-                        // The class is tested with case-sensitive substring checks in this order,
+                        // The class is tested with case-insensitive substring checks in this order,
                         // and the first match wins. A class that merely contains "System" counts
                         // as a processor.
                         if (!string.IsNullOrEmpty(deviceClass))
                         {
-                            if (deviceClass.Contains("Display") || deviceClass.Contains("Video"))
+                            if (deviceClass.Contains("Display", StringComparison.OrdinalIgnoreCase) || deviceClass.Contains("Video", StringComparison.OrdinalIgnoreCase))
                                 category = "显卡";
-                            else if (deviceClass.Contains("Net") || deviceClass.Contains("Network"))
+                            else if (deviceClass.Contains("Net", StringComparison.OrdinalIgnoreCase) || deviceClass.Contains("Network", StringComparison.OrdinalIgnoreCase))
                                 category = "联网和I/O";
-                            else if (deviceClass.Contains("Audio") || deviceClass.Contains("Sound"))
+                            else if (deviceClass.Contains("Audio", StringComparison.OrdinalIgnoreCase) || deviceClass.Contains("Sound", StringComparison.OrdinalIgnoreCase))
                                 category = "音频";
-                            else if (deviceClass.Contains("Disk") || deviceClass.Contains("Storage"))
+                            else if (deviceClass.Contains("Disk", StringComparison.OrdinalIgnoreCase) || deviceClass.Contains("Storage", StringComparison.OrdinalIgnoreCase))
                                 category = "存储";
-                            else if (deviceClass.Contains("System") || deviceClass.Contains("Processor"))
+                            else if (deviceClass.Contains("System", StringComparison.OrdinalIgnoreCase) || deviceClass.Contains("Processor", StringComparison.OrdinalIgnoreCase))
                                 category = "处理器";
                         }
 
@@ -838,7 +839,7 @@ namespace LenovoLegionToolkit.WPF.Pages
                     try
                     {
                         var name = obj["Name"]?.ToString();
-                        var deviceClass = obj["DeviceClass"]?.ToString();
+                        var deviceClass = obj["PNPClass"]?.ToString();
 
                         if (string.IsNullOrWhiteSpace(name)) continue;
 
@@ -866,7 +867,7 @@ namespace LenovoLegionToolkit.WPF.Pages
                             Category = category,
                             DeviceName = name ?? "未知设备",
                             DriverName = obj["Description"]?.ToString() ?? "设备驱动",
-                            DriverVersion = obj["DriverVersion"]?.ToString() ?? "未知版本",
+                            DriverVersion = "未知版本",
                             Manufacturer = obj["Manufacturer"]?.ToString() ?? "未知厂商",
                             DeviceID = "PnP_" + obj["DeviceID"]?.ToString(),
                             DriverDate = "未知日期",
@@ -882,8 +883,9 @@ namespace LenovoLegionToolkit.WPF.Pages
         }
 
         /// <summary>
-        /// Only a DateTime, or a string that DateTime.TryParse accepts under the current culture,
-        /// becomes a yyyy-MM-dd date. A null or any other value gives the unknown-date text.
+        /// Only a DateTime, or a DMTF string as WMI returns it (e.g. 20230615000000.000000-000, the
+        /// date is its first eight digits), becomes a yyyy-MM-dd date. A null or any other value
+        /// gives the unknown-date text.
         /// </summary>
         private string ParseDate(object dateObj)
         {
@@ -893,7 +895,7 @@ namespace LenovoLegionToolkit.WPF.Pages
                     return dt.ToString("yyyy-MM-dd");
                 
                 string? dateStr = dateObj as string;
-                if (dateStr != null && DateTime.TryParse(dateStr, out var parsedDate))
+                if (dateStr != null && DateTime.TryParseExact(dateStr[..8], "yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var parsedDate))
                     return parsedDate.ToString("yyyy-MM-dd");
             }
             catch { }

@@ -17,7 +17,7 @@ namespace LenovoLegionToolkit.WPF.Service
             var request = new BaseRequest
             {
                 Method = RestSharp.Method.Get,
-                Route = $"{serviceName}/sendCode?phone={phone}"
+                Route = $"{serviceName}/sendCode?phone={System.Uri.EscapeDataString(phone)}"
             };
 
             var response = await client.ExecuteAsync(request);

@@ -161,6 +161,11 @@ namespace QuaroTia.WPF.Pages
             // 等待一小段时间让 CPU 时间产生差异（500ms 足够且不会太长）
             await Task.Delay(500);
 
+            // Unloaded during the wait: no timer is started for a page that is gone; Loaded
+            // starts it when the page is shown again.
+            if (!IsLoaded)
+                return;
+
             // 第二次采样：计算真实的 CPU 使用率
             RefreshData();
 
@@ -226,6 +231,10 @@ namespace QuaroTia.WPF.Pages
                     {
                         // 忽略无法访问的进程
                     }
+                    finally
+                    {
+                        proc.Dispose();
+                    }
                 }
                 _lastSampleTime = DateTime.Now;
             }
@@ -288,11 +297,11 @@ namespace QuaroTia.WPF.Pages
             }
             catch
             {
-                // 如果 PerformanceCounter 失败，使用备用值
-                CPUUsage = 4;
+                // 如果 PerformanceCounter 失败，显示 0 而不是编造的数值
+                CPUUsage = 0;
 
-                // 使用备用频率值，不显示错误（这不是关键功能）
-                CPUFrequency = 2.0;
+                // 频率同样显示 0，不显示错误（这不是关键功能）
+                CPUFrequency = 0;
             }
         }
 
@@ -311,7 +320,7 @@ namespace QuaroTia.WPF.Pages
             catch { }
             // Returned when the query fails or yields no rows, matching the fallback in
             // UpdateCPUStatus.
-            return 2.0;
+            return 0;
         }
 
         private void LoadProcesses()
@@ -377,6 +386,10 @@ namespace QuaroTia.WPF.Pages
                         processList.Add(processInfo);
                     }
                     catch { }
+                    finally
+                    {
+                        proc.Dispose();
+                    }
                 }
 
                 // The sample time advances only after the whole loop, so every process in this
@@ -419,10 +432,10 @@ namespace QuaroTia.WPF.Pages
             {
                 // MainModule throws for many protected or cross-bitness processes; the catch below
                 // turns that into the default icon rather than a missing one.
-                var icon = System.Drawing.Icon.ExtractAssociatedIcon(process.MainModule?.FileName ?? "");
+                using var icon = System.Drawing.Icon.ExtractAssociatedIcon(process.MainModule?.FileName ?? "");
                 if (icon is not null)
                 {
-                    var bitmap = icon.ToBitmap();
+                    using var bitmap = icon.ToBitmap();
                     var bitmapImage = new BitmapImage();
                     using (var memory = new MemoryStream())
                     {
@@ -450,7 +463,7 @@ namespace QuaroTia.WPF.Pages
         private BitmapImage? GetDefaultAppIcon()
         {
             // 创建一个简单的默认图标 (使用系统的应用程序图标)
-            var bitmap = System.Drawing.SystemIcons.Application.ToBitmap();
+            using var bitmap = System.Drawing.SystemIcons.Application.ToBitmap();
             var bitmapImage = new BitmapImage();
             using (var memory = new MemoryStream())
             {

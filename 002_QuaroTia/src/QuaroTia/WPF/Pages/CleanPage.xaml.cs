@@ -141,12 +141,12 @@ public partial class CleanPage : Page
             // 去除空格
             text = text.Trim();
 
-            // 提取数字部分
-            var match = System.Text.RegularExpressions.Regex.Match(text, @"[\d.]+");
+            // 提取数字部分（FormatSize 按当前区域格式化，小数点可能是逗号）
+            var match = System.Text.RegularExpressions.Regex.Match(text, @"[\d.,]+");
             if (!match.Success)
                 return 0;
 
-            double value = double.Parse(match.Value, System.Globalization.CultureInfo.InvariantCulture);
+            double value = double.Parse(match.Value, System.Globalization.CultureInfo.CurrentCulture);
 
             // 获取单位部分
             string unit = text.Substring(match.Length).Trim().ToUpperInvariant();
@@ -262,6 +262,9 @@ public partial class CleanPage : Page
     private long CalculateCommonCleanSize()
     {
         long size = 0;
+        // Several targets share files (the temp folder's own files and its .tmp/.bak/.log/.old
+        // files, the internet cache named twice), so each file is counted once.
+        var counted = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
         try
         {
@@ -312,7 +315,8 @@ public partial class CleanPage : Page
                         {
                             try
                             {
-                                size += new FileInfo(file).Length;
+                                if (counted.Add(file))
+                                    size += new FileInfo(file).Length;
                             }
                             catch { }
                         }
@@ -336,7 +340,7 @@ public partial class CleanPage : Page
                             var files = GetFilesToDeleteForSlideRecursive(cachePath, "*.*", 0, SearchOption.AllDirectories);
                             foreach (var file in files)
                             {
-                                try { size += new FileInfo(file).Length; } catch { }
+                                try { if (counted.Add(file)) size += new FileInfo(file).Length; } catch { }
                             }
                         }
                     }
@@ -377,7 +381,7 @@ public partial class CleanPage : Page
                     if (!Directory.Exists(dir))
                         continue;
 
-                    var files = Directory.EnumerateFiles(dir, "*.*", System.IO.SearchOption.AllDirectories);
+                    var files = Directory.EnumerateFiles(dir, "*.*", ListOptions(System.IO.SearchOption.AllDirectories));
                     foreach (var filePath in files)
                     {
                         try
@@ -613,24 +617,26 @@ public partial class CleanPage : Page
     {
         return await Task.Run(() =>
         {
-            long totalSize = 0;
+            // The lists overlap (the temp folder's own files, its .tmp/.bak/.old files, logs under
+            // LocalAppData), so each file is gathered once and sized once.
+            var files = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
             // 临时文件
             string tempPath = Path.GetTempPath();
-            totalSize += CalculateFilesSize(GetFilesToDelete(tempPath, "*.*", 0, CancellationToken.None));
+            files.UnionWith(GetFilesToDelete(tempPath, "*.*", 0, CancellationToken.None));
 
             // 系统缓存 - IE缓存
             string iePath = Environment.GetFolderPath(Environment.SpecialFolder.InternetCache);
-            totalSize += CalculateFilesSize(GetFilesToDelete(iePath, "*.*", 0, CancellationToken.None));
+            files.UnionWith(GetFilesToDelete(iePath, "*.*", 0, CancellationToken.None));
 
             // 浏览器缓存 - Chrome
             string localAppData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
             string chromePath = Path.Combine(localAppData, "Google", "Chrome", "User Data", "Default", "Cache");
-            totalSize += CalculateFilesSize(GetFilesToDelete(chromePath, "*.*", 0, CancellationToken.None));
+            files.UnionWith(GetFilesToDelete(chromePath, "*.*", 0, CancellationToken.None));
 
             // 浏览器缓存 - Edge
             string edgePath = Path.Combine(localAppData, "Microsoft", "Edge", "User Data", "Default", "Cache");
-            totalSize += CalculateFilesSize(GetFilesToDelete(edgePath, "*.*", 0, CancellationToken.None));
+            files.UnionWith(GetFilesToDelete(edgePath, "*.*", 0, CancellationToken.None));
 
             // 浏览器缓存 - Firefox
             string firefoxPath = Path.Combine(localAppData, "Mozilla", "Firefox", "Profiles");
@@ -639,25 +645,27 @@ public partial class CleanPage : Page
                 var profiles = Directory.GetDirectories(firefoxPath);
                 foreach (var profile in profiles)
                 {
-                    totalSize += CalculateFilesSize(GetFilesToDelete(Path.Combine(profile, "cache2"), "*.*", 0, CancellationToken.None));
+                    files.UnionWith(GetFilesToDelete(Path.Combine(profile, "cache2"), "*.*", 0, CancellationToken.None));
                 }
             }
 
             // Windows系统分析 - Windows Update缓存
             string windowsUpdatePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "SoftwareDistribution", "Download");
-            totalSize += CalculateFilesSize(GetFilesToDelete(windowsUpdatePath, "*.*", 0, CancellationToken.None));
+            files.UnionWith(GetFilesToDelete(windowsUpdatePath, "*.*", 0, CancellationToken.None));
 
             // 缩略图缓存
             string thumbCachePath = Path.Combine(localAppData, "Microsoft", "Windows", "Explorer");
-            totalSize += CalculateFilesSize(GetFilesToDelete(thumbCachePath, "thumbcache_*.db", 0, CancellationToken.None));
+            files.UnionWith(GetFilesToDelete(thumbCachePath, "thumbcache_*.db", 0, CancellationToken.None));
 
             // 日志文件
-            totalSize += CalculateFilesSize(SearchOldFiles(localAppData, ".log", 7, CancellationToken.None));
+            files.UnionWith(SearchOldFiles(localAppData, ".log", 7, CancellationToken.None));
 
             // 临时文件和备份文件
-            totalSize += CalculateFilesSize(SearchOldFiles(Path.GetTempPath(), ".tmp", 0, CancellationToken.None));
-            totalSize += CalculateFilesSize(SearchOldFiles(Path.GetTempPath(), ".bak", 7, CancellationToken.None));
-            totalSize += CalculateFilesSize(SearchOldFiles(Path.GetTempPath(), ".old", 7, CancellationToken.None));
+            files.UnionWith(SearchOldFiles(Path.GetTempPath(), ".tmp", 0, CancellationToken.None));
+            files.UnionWith(SearchOldFiles(Path.GetTempPath(), ".bak", 7, CancellationToken.None));
+            files.UnionWith(SearchOldFiles(Path.GetTempPath(), ".old", 7, CancellationToken.None));
+
+            long totalSize = CalculateFilesSize(files.ToList());
 
             // 转换为MB
             return totalSize / (1024.0 * 1024.0);
@@ -836,7 +844,7 @@ public partial class CleanPage : Page
             long totalBytes = 0;
             DateTime cutoffDate = DateTime.Now.AddDays(-daysOld);
 
-            var files = Directory.EnumerateFiles(directory, $"*{extension}", System.IO.SearchOption.AllDirectories);
+            var files = Directory.EnumerateFiles(directory, $"*{extension}", ListOptions(System.IO.SearchOption.AllDirectories));
             foreach (var file in files)
             {
                 try
@@ -1091,6 +1099,19 @@ public partial class CleanPage : Page
     }
 
     /// <summary>
+    /// The listing of the SearchOption overloads, except that a subfolder that denies listing
+    /// (such as the old junctions under LocalAppData and Documents) is skipped instead of ending
+    /// the whole enumeration.
+    /// </summary>
+    private static EnumerationOptions ListOptions(System.IO.SearchOption option) => new()
+    {
+        RecurseSubdirectories = option == System.IO.SearchOption.AllDirectories,
+        IgnoreInaccessible = true,
+        MatchType = MatchType.Win32,
+        AttributesToSkip = 0
+    };
+
+    /// <summary>
     /// 获取需要清理的文件列表
     /// </summary>
     private List<string> GetFilesToDelete(string directory, string searchPattern, int daysOld,
@@ -1103,7 +1124,7 @@ public partial class CleanPage : Page
             if (!Directory.Exists(directory))
                 return files;
 
-            var allFiles = Directory.EnumerateFiles(directory, searchPattern, searchOption);
+            var allFiles = Directory.EnumerateFiles(directory, searchPattern, ListOptions(searchOption));
             var now = DateTime.Now;
             var cutoffDate = now.AddDays(-daysOld);
 
@@ -1153,7 +1174,7 @@ public partial class CleanPage : Page
             var now = DateTime.Now;
             var cutoffDate = now.AddDays(-daysOld);
 
-            var allFiles = Directory.EnumerateFiles(directory, $"*{extension}", System.IO.SearchOption.AllDirectories);
+            var allFiles = Directory.EnumerateFiles(directory, $"*{extension}", ListOptions(System.IO.SearchOption.AllDirectories));
             foreach (var file in allFiles)
             {
                 cancellationToken.ThrowIfCancellationRequested();
@@ -1399,7 +1420,9 @@ public partial class CleanPage : Page
                 }
             }
 
-            Dispatcher.Invoke(() => { _slideItems = items; });
+            // A load that ends after another drawer was opened leaves the shared list alone, so
+            // that drawer never gets (and cleans) this load's items.
+            Dispatcher.Invoke(() => { if (_currentSlideType == "DiskC") _slideItems = items; });
         });
     }
 
@@ -1479,7 +1502,7 @@ public partial class CleanPage : Page
                 }
             }
 
-            Dispatcher.Invoke(() => { _slideItems = items; });
+            Dispatcher.Invoke(() => { if (_currentSlideType == "Common") _slideItems = items; });
         });
     }
 
@@ -1494,7 +1517,7 @@ public partial class CleanPage : Page
             if (!Directory.Exists(directory))
                 return files;
 
-            var allFiles = Directory.EnumerateFiles(directory, searchPattern, option);
+            var allFiles = Directory.EnumerateFiles(directory, searchPattern, ListOptions(option));
             var now = DateTime.Now;
             var cutoffDate = now.AddDays(-daysOld);
 
@@ -1555,7 +1578,7 @@ public partial class CleanPage : Page
                     var dirName = Path.GetFileName(dir);
                     var category = dirCategoryMap.ContainsKey(dirName) ? dirCategoryMap[dirName] : LocalizedStrings.Get("CleanPage_OtherDocuments");
 
-                    var files = Directory.EnumerateFiles(dir, "*.*", System.IO.SearchOption.AllDirectories);
+                    var files = Directory.EnumerateFiles(dir, "*.*", ListOptions(System.IO.SearchOption.AllDirectories));
                     foreach (var file in files)
                     {
                         try
@@ -1593,7 +1616,7 @@ public partial class CleanPage : Page
 
             items = items.OrderByDescending(i => i.SizeBytes).ToList();
 
-            Dispatcher.Invoke(() => { _slideItems = items; });
+            Dispatcher.Invoke(() => { if (_currentSlideType == "LargeFile") _slideItems = items; });
         });
     }
 
@@ -1661,7 +1684,7 @@ public partial class CleanPage : Page
             // 按分类和名称排序
             items = items.OrderBy(i => i.Category).ThenBy(i => i.Label).ToList();
 
-            Dispatcher.Invoke(() => { _slideItems = items; });
+            Dispatcher.Invoke(() => { if (_currentSlideType == "SoftwareUninstall") _slideItems = items; });
         });
     }
 
@@ -1696,6 +1719,12 @@ public partial class CleanPage : Page
                                 var closeQuote = cmd.IndexOf("\" ", StringComparison.Ordinal);
                                 cmd = cmd.Substring(1, closeQuote - 1);
                                 args = item.FilePath.Substring(closeQuote + 1);
+                            }
+                            else if (cmd.IndexOf(".exe ", StringComparison.OrdinalIgnoreCase) is var exeEnd and > 0)
+                            {
+                                // 不带引号的命令，如 C:\Program Files\App\uninstall.exe /S 或 msiexec.exe /x{GUID}
+                                cmd = item.FilePath[..(exeEnd + 4)];
+                                args = item.FilePath[(exeEnd + 5)..];
                             }
                             else if (cmd.Contains(".msi") || cmd.Contains("MsiExec"))
                             {

@@ -76,20 +76,23 @@ public partial class DeviceStatusPage
         }
         else
         {
-            if (_cts != null)
+            // The fields are cleared before the waits, so a loop started by showing the page
+            // again meanwhile keeps its source and task, and the next hide stops that one.
+            var cts = _cts;
+            var refreshTask = _refreshTask;
+            _cts = null;
+            _refreshTask = null;
+
+            if (cts != null)
             {
 #if NET8_0_OR_GREATER
-                await _cts.CancelAsync();
+                await cts.CancelAsync();
 #else
-                _cts.Cancel();
+                cts.Cancel();
 #endif
             }
 
-            _cts = null;
-
-            if (_refreshTask != null) await _refreshTask;
-
-            _refreshTask = null;
+            if (refreshTask != null) await refreshTask;
             
             _cpuCounter?.Dispose();
             _cpuCounter = null;
@@ -177,7 +180,7 @@ public partial class DeviceStatusPage
         }
         catch
         {
-            return (8.0, 16.0);
+            return (0, 0);
         }
     }
 
@@ -218,7 +221,7 @@ public partial class DeviceStatusPage
         }
         catch
         {
-            return (4, 2.0, 39);
+            return (0, 0, 0);
         }
     }
     
@@ -237,7 +240,7 @@ public partial class DeviceStatusPage
         catch
         {
         }
-        return 2.0;
+        return 0;
     }
 
     private int GetCPUTemperature()
@@ -255,7 +258,7 @@ public partial class DeviceStatusPage
         catch
         {
         }
-        return 39;
+        return 0;
     }
 
     private (double UploadSpeed, double DownloadSpeed, string InterfaceName) GetNetworkRates()
@@ -353,7 +356,7 @@ public partial class DeviceStatusPage
         {
             var path = "root\\CIMV2";
             var query =
-                "SELECT * FROM Win32_NetworkAdapter WHERE InterfaceIndex = '";
+                "SELECT * FROM Win32_NetworkAdapter WHERE GUID = '";
             var parts = interfaceId.Split('_');
             query += parts[parts.Length - 1].Replace("\\", "\\\\").Replace("'", "\\'") + "'";
 

@@ -296,7 +296,8 @@ namespace QuaroTia.WPF.Pages
                 var data = (json as JObject)?["data"] ?? json;
                 // The list may arrive as "rows", "records", "list" or as a bare array. Any other
                 // shape yields an empty list and the empty state, not an error.
-                var rows = data as JArray ?? data?["rows"] as JArray ?? data?["records"] as JArray ?? data?["list"] as JArray ?? new JArray();
+                var obj = data as JObject;
+                var rows = data as JArray ?? obj?["rows"] as JArray ?? obj?["records"] as JArray ?? obj?["list"] as JArray ?? new JArray();
                 FeedbackRecords.Clear();
                 foreach (var item in rows.OfType<JObject>())
                     FeedbackRecords.Add(FeedbackRecordItem.FromJson(item));
@@ -429,7 +430,7 @@ namespace QuaroTia.WPF.Pages
 
         private static string? FirstString(JToken? token, params string[] names)
         {
-            if (token == null)
+            if (token is not JObject)
                 return null;
             foreach (var name in names)
             {
@@ -449,11 +450,15 @@ namespace QuaroTia.WPF.Pages
                 foreach (var query in new[] { ("SELECT SerialNumber FROM Win32_BIOS", "SerialNumber"), ("SELECT IdentifyingNumber FROM Win32_ComputerSystemProduct", "IdentifyingNumber") })
                 {
                     using var searcher = new ManagementObjectSearcher(query.Item1);
-                    foreach (var item in searcher.Get())
+                    using var results = searcher.Get();
+                    foreach (var item in results)
                     {
-                        var value = item[query.Item2]?.ToString()?.Trim();
-                        if (!string.IsNullOrWhiteSpace(value))
-                            return value;
+                        using (item)
+                        {
+                            var value = item[query.Item2]?.ToString()?.Trim();
+                            if (!string.IsNullOrWhiteSpace(value))
+                                return value;
+                        }
                     }
                 }
             }
@@ -461,7 +466,8 @@ namespace QuaroTia.WPF.Pages
             {
                 LogError("Failed to get serial number", ex);
             }
-            return "12345";
+            // Without a serial the Windows installation's own id keeps this machine's records apart.
+            return Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Cryptography", "MachineGuid", null) as string ?? Environment.MachineName;
         }
 
         private static bool IsVideo(string value)

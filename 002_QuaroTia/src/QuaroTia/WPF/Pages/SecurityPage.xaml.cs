@@ -316,7 +316,7 @@ public partial class SecurityPage : Wpf.Ui.Controls.UiPage
         {
             Process.Start(new ProcessStartInfo
             {
-                FileName = "ms-settings:privacy-feedback",
+                FileName = "windowsdefender://perfhealth/",
                 UseShellExecute = true
             });
         }

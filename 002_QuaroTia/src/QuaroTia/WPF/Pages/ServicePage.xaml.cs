@@ -340,8 +340,9 @@ public partial class ServicePage : Page, INotifyPropertyChanged
             // 8. 其他类型设备
             drivers.AddRange(GetOtherDevices());
 
-            // 去重（基于DeviceID）
-            return drivers.DistinctBy(d => d.DeviceID).ToList();
+            // 去重（基于DeviceID）: each source prefixes the WMI id with its own name, so the id after the
+            // first '_' is compared, and the same device from several sources is listed once.
+            return drivers.DistinctBy(d => d.DeviceID[(d.DeviceID.IndexOf('_') + 1)..]).ToList();
         }
         catch (Exception ex)
         {
@@ -923,17 +924,17 @@ public partial class ServicePage : Page, INotifyPropertyChanged
                         // result.
                         if (!string.IsNullOrEmpty(deviceClass))
                         {
-                            if (deviceClass.Contains("Display") || deviceClass.Contains("Video"))
+                            if (deviceClass.Contains("Display", StringComparison.OrdinalIgnoreCase) || deviceClass.Contains("Video", StringComparison.OrdinalIgnoreCase))
                                 deviceType = LocalizedStrings.Get("GodModeSettingsWindow_GPU_Title");
-                            else if (deviceClass.Contains("Net") || deviceClass.Contains("Network"))
+                            else if (deviceClass.Contains("Net", StringComparison.OrdinalIgnoreCase) || deviceClass.Contains("Network", StringComparison.OrdinalIgnoreCase))
                                 deviceType = LocalizedStrings.Get("ServicePage_NetworkingAndIO");
-                            else if (deviceClass.Contains("Audio") || deviceClass.Contains("Sound"))
+                            else if (deviceClass.Contains("Audio", StringComparison.OrdinalIgnoreCase) || deviceClass.Contains("Sound", StringComparison.OrdinalIgnoreCase))
                                 deviceType = LocalizedStrings.Get("ServicePage_Audio");
-                            else if (deviceClass.Contains("Disk") || deviceClass.Contains("Storage"))
+                            else if (deviceClass.Contains("Disk", StringComparison.OrdinalIgnoreCase) || deviceClass.Contains("Storage", StringComparison.OrdinalIgnoreCase))
                                 deviceType = LocalizedStrings.Get("ServicePage_Storage");
-                            else if (deviceClass.Contains("System") || deviceClass.Contains("Processor"))
+                            else if (deviceClass.Contains("System", StringComparison.OrdinalIgnoreCase) || deviceClass.Contains("Processor", StringComparison.OrdinalIgnoreCase))
                                 deviceType = LocalizedStrings.Get("ServicePage_Processor");
-                            else if (deviceClass.Contains("Bluetooth"))
+                            else if (deviceClass.Contains("Bluetooth", StringComparison.OrdinalIgnoreCase))
                                 deviceType = LocalizedStrings.Get("ServicePage_BluetoothDevice");
                         }
 

@@ -26,7 +26,7 @@ public partial class SystemMemoryPage : System.Windows.Controls.Page, System.Com
     private static extern bool EmptyWorkingSet(IntPtr hProcess);
     
     [DllImport("kernel32.dll")]
-    private static extern bool SetProcessWorkingSetSize(IntPtr hProcess, int dwMinimumWorkingSetSize, int dwMaximumWorkingSetSize);
+    private static extern bool SetProcessWorkingSetSize(IntPtr hProcess, nint dwMinimumWorkingSetSize, nint dwMaximumWorkingSetSize);
     
     public double UsedMemory
     {
@@ -140,11 +140,11 @@ public partial class SystemMemoryPage : System.Windows.Controls.Page, System.Com
         }
         catch
         {
-            // Fixed fallback figures shown when the memory query throws; they are not read from
-            // the machine.
-            TotalMemory = 32;
-            UsedMemory = 8.6;
-            MemoryUsage = 27;
+            // When the memory query throws, zeros are shown rather than figures not read from the
+            // machine.
+            TotalMemory = 0;
+            UsedMemory = 0;
+            MemoryUsage = 0;
         }
     }
     
@@ -201,6 +201,10 @@ public partial class SystemMemoryPage : System.Windows.Controls.Page, System.Com
                 catch
                 {
                 }
+                finally
+                {
+                    process.Dispose();
+                }
             }
 
             // Sorts on the exact byte count, not the rounded GB value, so ties in the display
@@ -232,10 +236,10 @@ public partial class SystemMemoryPage : System.Windows.Controls.Page, System.Com
         {
             // MainModule throws for many system and elevated processes; an empty path makes
             // ExtractAssociatedIcon throw, and both cases fall through to the default icon.
-            var icon = System.Drawing.Icon.ExtractAssociatedIcon(process.MainModule?.FileName ?? "");
+            using var icon = System.Drawing.Icon.ExtractAssociatedIcon(process.MainModule?.FileName ?? "");
             if (icon != null)
             {
-                var bitmap = icon.ToBitmap();
+                using var bitmap = icon.ToBitmap();
                 var bitmapImage = new System.Windows.Media.Imaging.BitmapImage();
 
                 using (var stream = new System.IO.MemoryStream())
@@ -266,7 +270,7 @@ public partial class SystemMemoryPage : System.Windows.Controls.Page, System.Com
     
     private System.Windows.Media.Imaging.BitmapImage GetDefaultAppIcon()
     {
-        var defaultIcon = System.Drawing.SystemIcons.Application.ToBitmap();
+        using var defaultIcon = System.Drawing.SystemIcons.Application.ToBitmap();
         var bitmapImage = new System.Windows.Media.Imaging.BitmapImage();
         
         using (var stream = new System.IO.MemoryStream())
@@ -319,9 +323,13 @@ public partial class SystemMemoryPage : System.Windows.Controls.Page, System.Com
                 catch
                 {
                 }
+                finally
+                {
+                    process.Dispose();
+                }
             }
 
-            var currentProcess = System.Diagnostics.Process.GetCurrentProcess();
+            using var currentProcess = System.Diagnostics.Process.GetCurrentProcess();
             try
             {
                 // Passing -1 for both sizes asks Windows to trim this process's working set.

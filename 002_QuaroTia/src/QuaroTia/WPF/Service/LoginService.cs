@@ -28,8 +28,8 @@ namespace QuaroTia.WPF.Service
         {
             var request = new BaseRequest();
             request.Method = Method.Get;
-            // Phone goes into the query string without URL encoding.
-            request.Route = $"{serviceName}/sendCode?phone={phone}";
+            // Phone goes into the query string URL-encoded, so a leading + stays a plus.
+            request.Route = $"{serviceName}/sendCode?phone={Uri.EscapeDataString(phone)}";
             return await client.ExecuteAsync(request);
         }
     }

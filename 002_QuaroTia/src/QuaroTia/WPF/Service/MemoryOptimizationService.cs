@@ -13,7 +13,7 @@ public static class MemoryOptimizationService
     private static extern bool EmptyWorkingSet(IntPtr hProcess);
 
     [DllImport("kernel32.dll")]
-    private static extern bool SetProcessWorkingSetSize(IntPtr hProcess, int minimumWorkingSetSize, int maximumWorkingSetSize);
+    private static extern bool SetProcessWorkingSetSize(IntPtr hProcess, nint minimumWorkingSetSize, nint maximumWorkingSetSize);
 
     public static async Task OptimizeAsync()
     {

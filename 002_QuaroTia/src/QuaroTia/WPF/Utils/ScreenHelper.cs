@@ -44,14 +44,14 @@ public static class ScreenHelper
 
         var screenRect = mi.rcWork;
         // At 144 DPI the factor is 96/144 ≈ 0.667, so a 2880-pixel-wide work area becomes 1920
-        // units.
+        // units; its position is scaled the same way, so the whole rectangle is in those units.
         var scaleX = 96.0 / dpiX;
         var scaleY = 96.0 / dpiY;
 
         Screens.Add(new ScreenInfo(
             new Rect(
-                screenRect.X,
-                screenRect.Y,
+                screenRect.X * scaleX,
+                screenRect.Y * scaleY,
                 screenRect.Width * scaleX,
                 screenRect.Height * scaleY
             ),

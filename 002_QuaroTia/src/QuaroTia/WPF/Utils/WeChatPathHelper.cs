@@ -206,14 +206,14 @@ namespace QuaroTia.WPF.Utils
                         folderName.StartsWith("WeChatFiles_", StringComparison.OrdinalIgnoreCase))
                     {
                         var innerDirs = SafeEnumerateDirectories(sub).Select(Path.GetFileName).ToHashSet(StringComparer.OrdinalIgnoreCase);
-                        int matches = innerDirs.Count(d => markers.Contains(d));
+                        int matches = innerDirs.Count(d => markers.Contains(d, StringComparer.OrdinalIgnoreCase));
                         if (matches >= 2) return true;
                     }
                 }
 
                 var currentDirs = SafeEnumerateDirectories(directory).Select(Path.GetFileName).ToHashSet(StringComparer.OrdinalIgnoreCase);
                 if (currentDirs.Contains("WeChatAppStore Files")) return true;
-                int directMatches = currentDirs.Intersect(markers).Count();
+                int directMatches = currentDirs.Intersect(markers, StringComparer.OrdinalIgnoreCase).Count();
                 if (directMatches >= 3) return true;
             }
             catch { }

@@ -233,14 +233,14 @@ namespace QuaroTia.WPF.Windows
 
         /// <summary>
         /// SaveSize runs before the suppression check, so the size is stored on a real close as
-        /// well. Unless SuppressClosingEventHandler is set, the close is always cancelled, so a
-        /// real shutdown must set it first.
+        /// well. While MinimizeToTray is on and SuppressClosingEventHandler is not set, the close
+        /// is cancelled and the window goes to the tray; otherwise the window closes.
         /// </summary>
         private async void MainWindow_Closing(object sender, CancelEventArgs e)
         {
             SaveSize();
 
-            if (SuppressClosingEventHandler)
+            if (SuppressClosingEventHandler || !_applicationSettings.Store.MinimizeToTray)
                 return;
 
             if (Log.Instance.IsTraceEnabled)
@@ -954,8 +954,8 @@ namespace QuaroTia.WPF.Windows
         }
 
         /// <summary>
-        /// Scans the shell verbs under HKCR and HKCU\Software\Classes. HKCR is the merged view that
-        /// includes the per-user classes, so one entry can appear under both sources. Unreadable
+        /// Scans the shell verbs under HKLM\Software\Classes and HKCU\Software\Classes, apart:
+        /// HKCR, their merged view, would list each per-user entry a second time. Unreadable
         /// locations and entries are skipped without error.
         /// </summary>
         internal string RefreshRightClickItems()
@@ -964,11 +964,11 @@ namespace QuaroTia.WPF.Windows
 
             var registryConfigs = new (RegistryKey root, string path, string sourceDescription)[]
             {
-                (Registry.ClassesRoot, @"*\shell", LocalizedStrings.Get("Common_RightClickMenuFile")),
-                (Registry.ClassesRoot, @"Directory\shell", LocalizedStrings.Get("Common_RightClickMenuFolder")),
-                (Registry.ClassesRoot, @"Directory\Background\shell", LocalizedStrings.Get("Common_RightClickMenuDesktopBackground")),
-                (Registry.ClassesRoot, @"Drive\shell", LocalizedStrings.Get("Common_RightClickMenuDrive")),
-                (Registry.ClassesRoot, @"Folder\shell", LocalizedStrings.Get("Common_RightClickMenuFolderExtension")),
+                (Registry.LocalMachine, @"Software\Classes\*\shell", LocalizedStrings.Get("Common_RightClickMenuFile")),
+                (Registry.LocalMachine, @"Software\Classes\Directory\shell", LocalizedStrings.Get("Common_RightClickMenuFolder")),
+                (Registry.LocalMachine, @"Software\Classes\Directory\Background\shell", LocalizedStrings.Get("Common_RightClickMenuDesktopBackground")),
+                (Registry.LocalMachine, @"Software\Classes\Drive\shell", LocalizedStrings.Get("Common_RightClickMenuDrive")),
+                (Registry.LocalMachine, @"Software\Classes\Folder\shell", LocalizedStrings.Get("Common_RightClickMenuFolderExtension")),
                 (Registry.CurrentUser, @"Software\Classes\*\shell", LocalizedStrings.Get("Common_RightClickMenuFileCurrentUser")),
                 (Registry.CurrentUser, @"Software\Classes\Directory\shell", LocalizedStrings.Get("Common_RightClickMenuFolderCurrentUser")),
                 (Registry.CurrentUser, @"Software\Classes\Directory\Background\shell", LocalizedStrings.Get("Common_RightClickMenuDesktopBackgroundCurrentUser")),

@@ -25,10 +25,13 @@ public partial class PopupBlockManagementWindow : BaseWindow
 
         // Refresh touches controls and the bound collection, so it runs on the UI thread; Invoke
         // blocks the thread that raised the event until the refresh finishes.
-        _popupBlockService.BlockCountChanged += (_, _) =>
+        EventHandler onBlockCountChanged = (_, _) =>
         {
             Dispatcher.Invoke(() => Refresh());
         };
+        _popupBlockService.BlockCountChanged += onBlockCountChanged;
+        // The service outlives the window, so the handler is removed when the window closes.
+        Closed += (_, _) => _popupBlockService.BlockCountChanged -= onBlockCountChanged;
     }
 
     private void Refresh()
@@ -41,7 +44,8 @@ public partial class PopupBlockManagementWindow : BaseWindow
     {
         var isRunning = _popupBlockService.IsRunning;
 
-        _statusBorder.Visibility = System.Windows.Visibility.Collapsed;
+        _statusBorder.Visibility = System.Windows.Visibility.Visible;
+        _statusText.Text = isRunning ? Resource.PopupBlockManage_Running : Resource.PopupBlockManage_Stopped;
 
         _totalCountText.Text = string.Format(Resource.PopupBlockManage_TotalBlocked, _popupBlockService.TotalBlockedCount);
     }

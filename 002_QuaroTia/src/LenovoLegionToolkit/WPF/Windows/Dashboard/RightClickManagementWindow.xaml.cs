@@ -28,15 +28,15 @@ public partial class RightClickManagementWindow : BaseWindow
     {
         _items.Clear();
 
-        // HKEY_CLASSES_ROOT is the merged view of machine and per-user classes, so an entry under
-        // the current user's Software\Classes also appears in the matching HKCR list.
+        // The machine's and the current user's classes are listed apart. HKEY_CLASSES_ROOT, their
+        // merged view, would list each per-user entry a second time.
         var shellPaths = new[]
         {
-            (Registry.ClassesRoot, @"*\shell", "右键菜单 - 文件"),
-            (Registry.ClassesRoot, @"Directory\shell", "右键菜单 - 文件夹"),
-            (Registry.ClassesRoot, @"Directory\Background\shell", "右键菜单 - 桌面背景"),
-            (Registry.ClassesRoot, @"Drive\shell", "右键菜单 - 驱动器"),
-            (Registry.ClassesRoot, @"Folder\shell", "右键菜单 - 文件夹(扩展)"),
+            (Registry.LocalMachine, @"Software\Classes\*\shell", "右键菜单 - 文件"),
+            (Registry.LocalMachine, @"Software\Classes\Directory\shell", "右键菜单 - 文件夹"),
+            (Registry.LocalMachine, @"Software\Classes\Directory\Background\shell", "右键菜单 - 桌面背景"),
+            (Registry.LocalMachine, @"Software\Classes\Drive\shell", "右键菜单 - 驱动器"),
+            (Registry.LocalMachine, @"Software\Classes\Folder\shell", "右键菜单 - 文件夹(扩展)"),
             (Registry.CurrentUser, @"Software\Classes\*\shell", "右键菜单 - 文件(当前用户)"),
             (Registry.CurrentUser, @"Software\Classes\Directory\shell", "右键菜单 - 文件夹(当前用户)"),
             (Registry.CurrentUser, @"Software\Classes\Directory\Background\shell", "右键菜单 - 桌面背景(当前用户)"),

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -87,20 +88,23 @@ public partial class MemoryGaugeControl
         // wave 360 px wide. The shape closes down to y = 180 so the fill reaches the bottom.
         var x2 = waveY - 5;
         const double waveWidth = 90;
-        var wavePath = $"M0,180 L0,{y} Q{waveWidth / 2},{x2} {waveWidth},{y} " +
+        // Invariant numbers, so a culture with a decimal comma cannot break the path syntax.
+        var wavePath = string.Create(CultureInfo.InvariantCulture,
+                       $"M0,180 L0,{y} Q{waveWidth / 2},{x2} {waveWidth},{y} " +
                        $"Q{waveWidth * 1.5},{y + 5} {waveWidth * 2},{y} " +
                        $"Q{waveWidth * 2.5},{x2} {waveWidth * 3},{y} " +
-                       $"Q{waveWidth * 3.5},{y + 5} {waveWidth * 4},{y} L{waveWidth * 4},180 L0,180 Z";
+                       $"Q{waveWidth * 3.5},{y + 5} {waveWidth * 4},{y} L{waveWidth * 4},180 L0,180 Z");
         _wavePath.Data = Geometry.Parse(wavePath);
 
         // The second wave runs 4 px lower with a 3 px amplitude. It comes later in the XAML, so it
         // is drawn over the first.
         var y2 = waveY + 4;
         var x2_2 = y2 - 3;
-        var wavePath2 = $"M0,180 L0,{y2} Q{waveWidth / 2},{x2_2} {waveWidth},{y2} " +
+        var wavePath2 = string.Create(CultureInfo.InvariantCulture,
+                        $"M0,180 L0,{y2} Q{waveWidth / 2},{x2_2} {waveWidth},{y2} " +
                         $"Q{waveWidth * 1.5},{y2 + 3} {waveWidth * 2},{y2} " +
                         $"Q{waveWidth * 2.5},{x2_2} {waveWidth * 3},{y2} " +
-                        $"Q{waveWidth * 3.5},{y2 + 3} {waveWidth * 4},{y2} L{waveWidth * 4},180 L0,180 Z";
+                        $"Q{waveWidth * 3.5},{y2 + 3} {waveWidth * 4},{y2} L{waveWidth * 4},180 L0,180 Z");
         _wavePath2.Data = Geometry.Parse(wavePath2);
     }
 

@@ -26,10 +26,13 @@ public partial class PopupBlockManagementWindow : BaseWindow
 
         // Dispatcher.Invoke is used because the handler updates _rules and text blocks that belong
         // to the UI thread. The raising thread waits until Refresh returns.
-        _popupBlockService.BlockCountChanged += (_, _) =>
+        EventHandler onBlockCountChanged = (_, _) =>
         {
             Dispatcher.Invoke(() => Refresh());
         };
+        _popupBlockService.BlockCountChanged += onBlockCountChanged;
+        // The service outlives the window, so the handler is removed when the window closes.
+        Closed += (_, _) => _popupBlockService.BlockCountChanged -= onBlockCountChanged;
     }
 
     private void Refresh()
@@ -40,8 +43,8 @@ public partial class PopupBlockManagementWindow : BaseWindow
 
     private void UpdateStatus()
     {
-        _ = _popupBlockService.IsRunning;
-        _statusBorder.Visibility = Visibility.Collapsed;
+        _statusText.Text = _popupBlockService.IsRunning ? Resource.PopupBlockDrawer_ServiceRunning : Resource.PopupBlockDrawer_ServiceStopped;
+        _statusBorder.Visibility = Visibility.Visible;
         _totalCountText.Text = string.Format(Resource.PopupBlockManage_TotalBlocked, _popupBlockService.TotalBlockedCount);
     }
 

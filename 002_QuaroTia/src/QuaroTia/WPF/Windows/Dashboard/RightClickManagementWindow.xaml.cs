@@ -32,11 +32,11 @@ public partial class RightClickManagementWindow : BaseWindow
         // 注册表右键菜单位置
         var registryPaths = new[]
         {
-            (Registry.ClassesRoot, @"*\shell", LocalizedStrings.Get("Common_RightClickMenuFile")),
-            (Registry.ClassesRoot, @"Directory\shell", LocalizedStrings.Get("Common_RightClickMenuFolder")),
-            (Registry.ClassesRoot, @"Directory\Background\shell", LocalizedStrings.Get("Common_RightClickMenuDesktopBackground")),
-            (Registry.ClassesRoot, @"Drive\shell", LocalizedStrings.Get("Common_RightClickMenuDrive")),
-            (Registry.ClassesRoot, @"Folder\shell", LocalizedStrings.Get("Common_RightClickMenuFolderExtension")),
+            (Registry.LocalMachine, @"Software\Classes\*\shell", LocalizedStrings.Get("Common_RightClickMenuFile")),
+            (Registry.LocalMachine, @"Software\Classes\Directory\shell", LocalizedStrings.Get("Common_RightClickMenuFolder")),
+            (Registry.LocalMachine, @"Software\Classes\Directory\Background\shell", LocalizedStrings.Get("Common_RightClickMenuDesktopBackground")),
+            (Registry.LocalMachine, @"Software\Classes\Drive\shell", LocalizedStrings.Get("Common_RightClickMenuDrive")),
+            (Registry.LocalMachine, @"Software\Classes\Folder\shell", LocalizedStrings.Get("Common_RightClickMenuFolderExtension")),
 
             (Registry.CurrentUser, @"Software\Classes\*\shell", LocalizedStrings.Get("Common_RightClickMenuFileCurrentUser")),
             (Registry.CurrentUser, @"Software\Classes\Directory\shell", LocalizedStrings.Get("Common_RightClickMenuFolderCurrentUser")),
@@ -54,8 +54,8 @@ public partial class RightClickManagementWindow : BaseWindow
             try
             {
                 // This is a read-only open, and a missing location returns null and is skipped.
-                // ClassesRoot merges machine and user classes, so one entry can appear under both
-                // a ClassesRoot and a CurrentUser source.
+                // The machine's and the user's classes are read apart; ClassesRoot, their merged
+                // view, would list each per-user entry a second time.
                 using var key = root.OpenSubKey(subPath);
                 if (key == null) continue;
 

@@ -67,7 +67,7 @@ public partial class CustomDialogWindow : Window
             case DialogIcon.Info:
                 _iconBorder.Visibility = Visibility.Visible;
                 _iconBorder.Background = System.Windows.Media.Brushes.LightBlue;
-                _iconSymbol.Symbol = SymbolRegular.QuestionCircle24;
+                _iconSymbol.Symbol = SymbolRegular.Info24;
                 _iconSymbol.Foreground = System.Windows.Media.Brushes.DodgerBlue;
                 break;
             case DialogIcon.Warning:

@@ -40,13 +40,12 @@ public partial class ToastNotificationWindow : Window
         // Keeps a 40-pixel gap from the work area's right edge. For example, a 1920-wide area at
         // Left 0 gives 1920 - 360 - 40 = 1520.
         Left = workArea.Width - Width - 40 + workArea.Left;
-        Top = workArea.Height - Height - 40;
+        Top = workArea.Height - Height - 40 + workArea.Top;
     }
 
     private void ShowWithAnimation()
     {
         Opacity = 0;
-        Top += 50;
         // Opacity is zeroed before Show so the window is never drawn fully opaque before the
         // fade-in starts.
         Show();

@@ -233,7 +233,7 @@ namespace QuaroTia.WPF.Windows.Utils
 
         /// <summary>
         /// Accepts "E:\", "E:" or "E" and opens the volume as \\.\E:. Returns false if the volume
-        /// cannot be opened; once it is open, the handle is closed on every path.
+        /// cannot be opened or locked; once it is open, the handle is closed on every path.
         /// </summary>
         private bool EjectDrive(string driveLetter)
         {
@@ -256,9 +256,13 @@ namespace QuaroTia.WPF.Windows.Utils
             try
             {
                 uint bytesReturned;
-                // Its result is not checked; only the eject call below decides the return value.
-                DeviceIoControl(handle, 0x00560008, IntPtr.Zero, 0, IntPtr.Zero, 0, out bytesReturned, IntPtr.Zero);
-                
+                // The volume is locked (FSCTL_LOCK_VOLUME) and dismounted (FSCTL_DISMOUNT_VOLUME)
+                // first, so its cached writes are flushed; while a file on it is open the lock
+                // fails and nothing is ejected.
+                if (!DeviceIoControl(handle, 0x00090018, IntPtr.Zero, 0, IntPtr.Zero, 0, out bytesReturned, IntPtr.Zero)
+                    || !DeviceIoControl(handle, 0x00090020, IntPtr.Zero, 0, IntPtr.Zero, 0, out bytesReturned, IntPtr.Zero))
+                    return false;
+
                 return DeviceIoControl(handle, IOCTL_STORAGE_EJECT_MEDIA, IntPtr.Zero, 0, IntPtr.Zero, 0, out bytesReturned, IntPtr.Zero);
             }
             finally
