@@ -76,7 +76,7 @@ public partial class MainWindow : Window
             _isUninstalling = false;
             // Shutting down releases the running executable so the scheduled script can remove the
             // folder.
-            System.Windows.Application.Current.Shutdown();
+            Application.Current.Shutdown();
         }
         catch (Exception exception)
         {
@@ -89,7 +89,7 @@ public partial class MainWindow : Window
             TitleText.Text = UseEnglish ? "Uninstallation failed" : "卸载失败";
             DescriptionText.Text = exception.Message;
 
-            System.Windows.MessageBox.Show(
+            MessageBox.Show(
                 UseEnglish
                     ? $"An error occurred during uninstallation:\n{exception.Message}"
                     : $"卸载过程中发生错误：\n{exception.Message}",
@@ -305,7 +305,6 @@ public partial class MainWindow : Window
         var installedPath = installPath.TrimEnd(Path.DirectorySeparatorChar);
 
         var builder = new StringBuilder();
-        const ProcessWindowStyle style = ProcessWindowStyle.Hidden;
 
         builder.AppendLine("@echo off");
         // The script is written as UTF-8 (Encoding.Default), so cmd is switched to that code page
@@ -334,7 +333,7 @@ public partial class MainWindow : Window
             Arguments = $"/c \"\"{script}\"\"",
             CreateNoWindow = true,
             UseShellExecute = false,
-            WindowStyle = style
+            WindowStyle = ProcessWindowStyle.Hidden
         };
 
         // Not awaited; the script must outlive this process.
