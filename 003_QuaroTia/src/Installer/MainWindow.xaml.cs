@@ -62,7 +62,7 @@ public partial class MainWindow : Window
         // Only an existing folder contributes its parent. A typed path that does not exist yet
         // falls back to Program Files.
         var currentParent = Directory.Exists(currentPath) ? Directory.GetParent(currentPath)?.FullName : null;
-        var dialog = new Microsoft.Win32.OpenFolderDialog
+        var dialog = new OpenFolderDialog
         {
             Title = UseEnglish ? "Choose installation location" : "选择安装位置",
             InitialDirectory = currentParent ?? Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles)
@@ -355,7 +355,7 @@ public partial class MainWindow : Window
         Directory.CreateDirectory(startMenuFolder);
 
         CreateShortcut(
-            Path.Combine(startMenuFolder, "雷神电脑管家.lnk"),
+            Path.Combine(startMenuFolder, ProductName + ".lnk"),
             executablePath,
             installPath);
 
@@ -366,7 +366,7 @@ public partial class MainWindow : Window
 
         var desktopShortcut = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.CommonDesktopDirectory),
-            "雷神电脑管家.lnk");
+            ProductName + ".lnk");
 
         // When unchecked, a desktop shortcut from an earlier install is removed rather than left
         // behind.
