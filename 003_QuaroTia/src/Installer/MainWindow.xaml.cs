@@ -1,3 +1,4 @@
+using QuaroTia.Build;
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -13,7 +14,7 @@ namespace QuaroTia.Installer;
 
 public partial class MainWindow : Window
 {
-    private const string ProductName = "雷神电脑管家";
+    private const string ProductName = BuildVariant.ProductName;
     private const string ExecutableName = "Lannofen PC Manager.exe";
     private const string UninstallerName = "QuaroTia.Uninstaller.exe";
     private const string UninstallRegistryPath = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\QuaroTia";
@@ -413,7 +414,7 @@ public partial class MainWindow : Window
         using var key = Registry.LocalMachine.CreateSubKey(UninstallRegistryPath);
         key.SetValue("DisplayName", ProductName);
         key.SetValue("DisplayVersion", version);
-        key.SetValue("Publisher", "青岛雷神科技股份有限公司");
+        key.SetValue("Publisher", BuildVariant.Publisher);
         key.SetValue("InstallLocation", installPath);
         key.SetValue("DisplayIcon", Path.Combine(installPath, ExecutableName));
         // Quoted so a path with spaces, such as one under Program Files, is read as a single
