@@ -22,10 +22,10 @@ public partial class DeviceInfoStatusPage
     {
         InitializeComponent();
 
-        IsVisibleChanged += BatteryPage_IsVisibleChanged;
+        IsVisibleChanged += DeviceInfoStatusPage_IsVisibleChanged;
     }
 
-    private async void BatteryPage_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+    private async void DeviceInfoStatusPage_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
     {
         if (IsVisible)
         {
