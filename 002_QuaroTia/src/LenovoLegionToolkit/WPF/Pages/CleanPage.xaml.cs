@@ -2167,9 +2167,9 @@ public partial class CleanPage : Page
         // Zero-size rows are left out, so they cannot keep select-all from being fully checked or
         // fully clear. With no sized rows at all, both All calls return true and the box becomes
         // checked.
-        var artItems = _slideItems.Where(i => i.SizeBytes > 0);
-        bool allChecked = artItems.All(i => i.IsChecked);
-        bool allUnchecked = artItems.All(i => !i.IsChecked);
+        var sizedItems = _slideItems.Where(i => i.SizeBytes > 0);
+        bool allChecked = sizedItems.All(i => i.IsChecked);
+        bool allUnchecked = sizedItems.All(i => !i.IsChecked);
 
         // A null value gives the three-state box its mixed look when only some rows are checked.
         _slideSelectAll.IsChecked = allChecked ? true : (allUnchecked ? false : (bool?)null);
