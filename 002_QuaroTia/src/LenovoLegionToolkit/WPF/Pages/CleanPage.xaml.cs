@@ -237,7 +237,7 @@ public partial class CleanPage : Page
             string localAppData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
             string appData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
             string userProfile = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
-            string path = Path.GetTempPath();
+            string tempPath = Path.GetTempPath();
             string downloads = Path.Combine(userProfile, "Downloads");
 
             // Each tuple gives a folder, a file pattern, a minimum age in days and whether to
@@ -245,7 +245,7 @@ public partial class CleanPage : Page
             // than one pattern are counted more than once.
             var targets = new List<(string Dir, string Pattern, int Days, bool Recursive)>
             {
-                (path, "*.*", 0, false),
+                (tempPath, "*.*", 0, false),
                 (Environment.GetFolderPath(Environment.SpecialFolder.InternetCache), "*.*", 0, false),
                 (Path.Combine(localAppData, "Microsoft", "Windows", "INetCache"), "*.*", 0, false),
                 (Path.Combine(localAppData, "Google", "Chrome", "User Data", "Default", "Cache"), "*.*", 0, false),
@@ -253,10 +253,10 @@ public partial class CleanPage : Page
                 (Path.Combine(localAppData, "Mozilla", "Firefox", "Profiles"), "*.*", 0, true),
                 (Path.Combine(localAppData, "Microsoft", "Windows", "Media Player"), "*.*", 30, false),
                 (Path.Combine(appData, "Microsoft", "Windows", "Recent"), "*.*", 30, false),
-                (path, "*.tmp", 0, false),
-                (path, "*.bak", 30, false),
-                (path, "*.log", 7, false),
-                (path, "*.old", 7, false),
+                (tempPath, "*.tmp", 0, false),
+                (tempPath, "*.bak", 30, false),
+                (tempPath, "*.log", 7, false),
+                (tempPath, "*.old", 7, false),
                 (localAppData, "*.log", 30, false),
                 (downloads, "*.tmp", 0, false),
             };
@@ -1374,11 +1374,11 @@ public partial class CleanPage : Page
         string localAppData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
         string appData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
         string userProfile = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
-        string path = Path.GetTempPath();
+        string tempPath = Path.GetTempPath();
 
         var cleanTargets = new List<(string Dir, string Pattern, int Days, string Label)>
         {
-            (path, "*.*", 0, "用户临时文件"),
+            (tempPath, "*.*", 0, "用户临时文件"),
             (Environment.GetFolderPath(Environment.SpecialFolder.InternetCache), "*.*", 0, "IE缓存"),
             (Path.Combine(localAppData, "Microsoft", "Windows", "INetCache"), "*.*", 0, "Windows缓存"),
             (Path.Combine(localAppData, "Google", "Chrome", "User Data", "Default", "Cache"), "*.*", 0, "Chrome缓存"),
@@ -1387,8 +1387,8 @@ public partial class CleanPage : Page
             (Path.Combine(localAppData, "Microsoft", "Windows", "Media Player"), "*.*", 30, "Media Player缓存"),
             (Path.Combine(appData, "Microsoft", "Windows", "Recent"), "*.*", 30, "最近文件"),
             (localAppData, "*.log", 30, "应用日志"),
-            (path, "*.tmp", 0, "临时文件"),
-            (path, "*.bak", 30, "备份文件"),
+            (tempPath, "*.tmp", 0, "临时文件"),
+            (tempPath, "*.bak", 30, "备份文件"),
         };
 
         // Eleven targets share 85 points, about 7.73 each.
@@ -1782,12 +1782,12 @@ public partial class CleanPage : Page
             string localAppData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
             string appData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
             string userProfile = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
-            string path = Path.GetTempPath();
+            string tempPath = Path.GetTempPath();
             string downloads = Path.Combine(userProfile, "Downloads");
 
             var commonItems = new List<(string Dir, string Pattern, string Label, string Desc, string Category, int Days)>
             {
-                (path, "*.*", "用户临时文件", "Windows和程序产生的临时文件", "系统缓存", 0),
+                (tempPath, "*.*", "用户临时文件", "Windows和程序产生的临时文件", "系统缓存", 0),
                 (Environment.GetFolderPath(Environment.SpecialFolder.InternetCache), "*.*", "IE浏览器缓存", "Internet Explorer缓存数据", "浏览器缓存", 0),
                 (Path.Combine(localAppData, "Microsoft", "Windows", "INetCache"), "*.*", "Windows缓存", "系统IE缓存文件", "系统缓存", 0),
                 (Path.Combine(localAppData, "Google", "Chrome", "User Data", "Default", "Cache"), "*.*", "Chrome浏览器缓存", "Google Chrome缓存数据", "浏览器缓存", 0),
@@ -1795,10 +1795,10 @@ public partial class CleanPage : Page
                 (Path.Combine(localAppData, "Mozilla", "Firefox", "Profiles"), "*.*", "Firefox浏览器缓存", "Mozilla Firefox缓存", "浏览器缓存", 0),
                 (Path.Combine(localAppData, "Microsoft", "Windows", "Media Player"), "*.*", "Media Player缓存", "Windows媒体播放器缓存", "多媒体缓存", 30),
                 (Path.Combine(appData, "Microsoft", "Windows", "Recent"), "*.*", "最近文件记录", "最近打开的文档记录", "用户文件", 30),
-                (path, "*.tmp", "临时文件(.tmp)", "程序产生的临时文件", "临时文件", 0),
-                (path, "*.bak", "备份文件(.bak)", "程序产生的备份数据", "临时文件", 30),
-                (path, "*.log", "日志文件(.log)", "程序运行产生的日志", "日志文件", 7),
-                (path, "*.old", "旧文件(.old)", "更新后遗留的旧版本文件", "临时文件", 7),
+                (tempPath, "*.tmp", "临时文件(.tmp)", "程序产生的临时文件", "临时文件", 0),
+                (tempPath, "*.bak", "备份文件(.bak)", "程序产生的备份数据", "临时文件", 30),
+                (tempPath, "*.log", "日志文件(.log)", "程序运行产生的日志", "日志文件", 7),
+                (tempPath, "*.old", "旧文件(.old)", "更新后遗留的旧版本文件", "临时文件", 7),
                 (localAppData, "*.log", "应用日志文件", "应用程序运行日志", "日志文件", 30),
                 (downloads, "*.tmp", "下载临时文件", "下载目录中的临时文件", "用户文件", 0),
             };
