@@ -396,7 +396,7 @@ public partial class CleanPage : Page
             {
                 try
                 {
-                    using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(regPath))
+                    using (var key = Registry.LocalMachine.OpenSubKey(regPath))
                     {
                         if (key == null) continue;
 
@@ -1542,7 +1542,7 @@ public partial class CleanPage : Page
                 Text = msg,
                 FontSize = 14,
                 Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#6B7280")),
-                HorizontalAlignment = System.Windows.HorizontalAlignment.Center,
+                HorizontalAlignment = HorizontalAlignment.Center,
                 Margin = new Thickness(0, 40, 0, 0)
             };
             _slideItemsPanel.Children.Add(loadingText);
@@ -1590,7 +1590,7 @@ public partial class CleanPage : Page
         }
 
         // 获取主窗口并同步弹窗尺寸
-        var mainWindow = System.Windows.Window.GetWindow(this);
+        var mainWindow = Window.GetWindow(this);
         // The popup is sized from the host window. If the page is not in a window yet, the panel
         // stays closed even though its text has been set.
         if (mainWindow == null) return;
@@ -1619,7 +1619,7 @@ public partial class CleanPage : Page
             EasingFunction = new System.Windows.Media.Animation.CubicEase { EasingMode = System.Windows.Media.Animation.EasingMode.EaseOut }
         };
 
-        _slideTransform.BeginAnimation(System.Windows.Media.TranslateTransform.XProperty, animation);
+        _slideTransform.BeginAnimation(TranslateTransform.XProperty, animation);
 
         // Loading waits for the 280 ms slide to finish, so the heavy scan does not compete with
         // the animation.
@@ -1640,7 +1640,7 @@ public partial class CleanPage : Page
             EasingFunction = new System.Windows.Media.Animation.CubicEase { EasingMode = System.Windows.Media.Animation.EasingMode.EaseIn }
         };
 
-        _slideTransform.BeginAnimation(System.Windows.Media.TranslateTransform.XProperty, animation);
+        _slideTransform.BeginAnimation(TranslateTransform.XProperty, animation);
 
         // The popup must stay open until the 200 ms slide-out has finished. Closing it earlier
         // cuts the animation off.
@@ -1687,7 +1687,7 @@ public partial class CleanPage : Page
             try
             {
                 // The drive letter is fixed to C, whatever the Windows folder's own drive is.
-                var driveInfo = new System.IO.DriveInfo("C");
+                var driveInfo = new DriveInfo("C");
                 if (driveInfo.IsReady)
                 {
                     long total = driveInfo.TotalSize;
@@ -1962,7 +1962,7 @@ public partial class CleanPage : Page
             {
                 try
                 {
-                    using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(regPath))
+                    using (var key = Registry.LocalMachine.OpenSubKey(regPath))
                     {
                         if (key == null) continue;
 
@@ -2045,7 +2045,7 @@ public partial class CleanPage : Page
                 {
                     Text = item.Category,
                     FontSize = 12,
-                    FontWeight = System.Windows.FontWeights.SemiBold,
+                    FontWeight = FontWeights.SemiBold,
                     Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#9CA3AF")),
                     Margin = new Thickness(0, catIndex > 0 ? 16 : 0, 0, 8)
                 };
@@ -2097,8 +2097,8 @@ public partial class CleanPage : Page
         var checkBox = new CheckBox
         {
             IsChecked = item.IsChecked && item.SizeBytes > 0,
-            VerticalAlignment = System.Windows.VerticalAlignment.Center,
-            HorizontalAlignment = System.Windows.HorizontalAlignment.Center,
+            VerticalAlignment = VerticalAlignment.Center,
+            HorizontalAlignment = HorizontalAlignment.Center,
             Tag = item
         };
         // Both events share one handler, so toggling either way writes the box state back into the
@@ -2107,12 +2107,12 @@ public partial class CleanPage : Page
         checkBox.Unchecked += SlideItemCheck_Changed;
         Grid.SetColumn(checkBox, 0);
 
-        var textPanel = new StackPanel { VerticalAlignment = System.Windows.VerticalAlignment.Center, Margin = new Thickness(8, 0, 8, 0) };
+        var textPanel = new StackPanel { VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(8, 0, 8, 0) };
         textPanel.Children.Add(new TextBlock
         {
             Text = item.Label,
             FontSize = 14,
-            FontWeight = System.Windows.FontWeights.SemiBold,
+            FontWeight = FontWeights.SemiBold,
             Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#1F2937")),
             Margin = new Thickness(0, 0, 0, 3)
         });
@@ -2135,12 +2135,12 @@ public partial class CleanPage : Page
                 CornerRadius = new CornerRadius(8),
                 Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#E0F2FE")),
                 Padding = new Thickness(10, 4, 10, 4),
-                VerticalAlignment = System.Windows.VerticalAlignment.Center,
+                VerticalAlignment = VerticalAlignment.Center,
                 Child = new TextBlock
                 {
                     Text = item.FormattedSize,
                     FontSize = 13,
-                    FontWeight = System.Windows.FontWeights.Bold,
+                    FontWeight = FontWeights.Bold,
                     Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#0284C7"))
                 }
             };
@@ -2695,7 +2695,7 @@ public partial class CleanPage : Page
 
         // The toast rises from 120 units below, which is its XAML start value, to 0. It stays for
         // 2.5 seconds, then drops back.
-        _notificationTransform.BeginAnimation(System.Windows.Media.TranslateTransform.YProperty, animation);
+        _notificationTransform.BeginAnimation(TranslateTransform.YProperty, animation);
 
         await Task.Delay(2500);
 
@@ -2707,7 +2707,7 @@ public partial class CleanPage : Page
             EasingFunction = new System.Windows.Media.Animation.CubicEase { EasingMode = System.Windows.Media.Animation.EasingMode.EaseIn }
         };
 
-        _notificationTransform.BeginAnimation(System.Windows.Media.TranslateTransform.YProperty, animationOut);
+        _notificationTransform.BeginAnimation(TranslateTransform.YProperty, animationOut);
 
         // The wait is 30 ms longer than the 250 ms exit, so the toast is fully off-screen before
         // it is collapsed.
