@@ -134,7 +134,7 @@ public class RightClickItem : INotifyPropertyChanged
     public string SourceDescription { get; set; } = "";
     public string RegistryPath { get; set; } = "";
     public string RegistrySubPath { get; set; } = "";
-    public Microsoft.Win32.RegistryKey RegistryRoot { get; set; } = null!;
+    public RegistryKey RegistryRoot { get; set; } = null!;
 
     private bool _isEnabled;
     public bool IsEnabled
