@@ -191,12 +191,12 @@ namespace LenovoLegionToolkit.WPF.Pages
             var products = Uri.EscapeDataString(deviceProduct ?? string.Empty);
             var series = Uri.EscapeDataString(deviceSeries ?? string.Empty);
             var model = Uri.EscapeDataString(_deviceModel ?? string.Empty);
-            string baseUrl = $"https://www.vendor.example/driver?product={products}&series={series}&model={model}";
+            string url = $"https://www.vendor.example/driver?product={products}&series={series}&model={model}";
             // UseShellExecute is required so the URL opens in the default browser rather than
             // being run as a file name.
             Process.Start(new ProcessStartInfo
             {
-                FileName = baseUrl,
+                FileName = url,
                 UseShellExecute = true
             });
         }
