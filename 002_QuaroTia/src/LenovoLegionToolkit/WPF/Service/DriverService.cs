@@ -22,8 +22,7 @@ public class DriverService : IDriverService
             Route = $"{serviceName}?model={Uri.EscapeDataString(model)}"
         };
 
-        var response = await client.ExecuteAsync<DriverModel>(request);
-        return response;
+        return await client.ExecuteAsync<DriverModel>(request);
     }
 
 }

@@ -31,8 +31,7 @@ namespace LenovoLegionToolkit.WPF.Service
 
             if (response.StatusCode == HttpStatusCode.OK)
             {
-                var apiResponse = JsonConvert.DeserializeObject<ApiResponse>(response.Content);
-                return apiResponse;
+                return JsonConvert.DeserializeObject<ApiResponse>(response.Content);
             }
             else
             {
@@ -59,8 +58,7 @@ namespace LenovoLegionToolkit.WPF.Service
 
             if (response.StatusCode == HttpStatusCode.OK)
             {
-                var apiResponse = JsonConvert.DeserializeObject<ApiResponse<T>>(response.Content);
-                return apiResponse;
+                return JsonConvert.DeserializeObject<ApiResponse<T>>(response.Content);
             }
             else
             {

@@ -20,9 +20,7 @@ namespace LenovoLegionToolkit.WPF.Service
                 Route = $"{serviceName}/getServices?snCode=" + snCode
             };
 
-            var response = await client.ExecuteAsync<WarrantyModel[]>(request);
-
-            return response;
+            return await client.ExecuteAsync<WarrantyModel[]>(request);
         }
 
         public async Task<ApiResponse<VersionModel>> GetVersionAsync()
@@ -33,9 +31,7 @@ namespace LenovoLegionToolkit.WPF.Service
                 Route = $"{serviceName}/getUpdates"
             };
 
-            var response = await client.ExecuteAsync<VersionModel>(request);
-
-            return response;
+            return await client.ExecuteAsync<VersionModel>(request);
         }
 
     }

@@ -20,9 +20,7 @@ namespace LenovoLegionToolkit.WPF.Service
                 Route = $"{serviceName}/sendCode?phone={System.Uri.EscapeDataString(phone)}"
             };
 
-            var response = await client.ExecuteAsync(request);
-
-            return response;
+            return await client.ExecuteAsync(request);
         }
 
         public async Task<ApiResponse<UserModel>> Login(string phone, string code)
@@ -40,9 +38,7 @@ namespace LenovoLegionToolkit.WPF.Service
                 }
             };
 
-            var response = await client.ExecuteAsync<UserModel>(request);
-
-            return response;
+            return await client.ExecuteAsync<UserModel>(request);
         }
 
     }
