@@ -381,7 +381,7 @@ public partial class CleanPage : Page
                     if (!Directory.Exists(dir))
                         continue;
 
-                    var files = Directory.EnumerateFiles(dir, "*.*", ListOptions(System.IO.SearchOption.AllDirectories));
+                    var files = Directory.EnumerateFiles(dir, "*.*", ListOptions(SearchOption.AllDirectories));
                     foreach (var filePath in files)
                     {
                         try
@@ -844,7 +844,7 @@ public partial class CleanPage : Page
             long totalBytes = 0;
             DateTime cutoffDate = DateTime.Now.AddDays(-daysOld);
 
-            var files = Directory.EnumerateFiles(directory, $"*{extension}", ListOptions(System.IO.SearchOption.AllDirectories));
+            var files = Directory.EnumerateFiles(directory, $"*{extension}", ListOptions(SearchOption.AllDirectories));
             foreach (var file in files)
             {
                 try
@@ -965,14 +965,14 @@ public partial class CleanPage : Page
 
             // 1. 扫描Windows临时文件
             Dispatcher.Invoke(() => _cleanProgressText.Text = LocalizedStrings.Get("CleanPage_ScanTemporaryFiles"));
-            filesToDelete.AddRange(GetFilesToDelete(Path.GetTempPath(), "*.*", 0, cancellationToken, System.IO.SearchOption.AllDirectories));
+            filesToDelete.AddRange(GetFilesToDelete(Path.GetTempPath(), "*.*", 0, cancellationToken, SearchOption.AllDirectories));
             Dispatcher.Invoke(() => _cleanProgress.Value = 10);
             cancellationToken.ThrowIfCancellationRequested();
 
             // 2. 扫描系统缓存
             Dispatcher.Invoke(() => _cleanProgressText.Text = LocalizedStrings.Get("CleanPage_ScanSystemCache"));
             string iePath = Environment.GetFolderPath(Environment.SpecialFolder.InternetCache);
-            filesToDelete.AddRange(GetFilesToDelete(iePath, "*.*", 0, cancellationToken, System.IO.SearchOption.AllDirectories));
+            filesToDelete.AddRange(GetFilesToDelete(iePath, "*.*", 0, cancellationToken, SearchOption.AllDirectories));
             Dispatcher.Invoke(() => _cleanProgress.Value = 20);
             cancellationToken.ThrowIfCancellationRequested();
 
@@ -980,17 +980,17 @@ public partial class CleanPage : Page
             Dispatcher.Invoke(() => _cleanProgressText.Text = LocalizedStrings.Get("CleanPage_ScanBrowserCache"));
             string localAppData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
             string chromePath = Path.Combine(localAppData, "Google", "Chrome", "User Data", "Default", "Cache");
-            filesToDelete.AddRange(GetFilesToDelete(chromePath, "*.*", 0, cancellationToken, System.IO.SearchOption.AllDirectories));
+            filesToDelete.AddRange(GetFilesToDelete(chromePath, "*.*", 0, cancellationToken, SearchOption.AllDirectories));
 
             string edgePath = Path.Combine(localAppData, "Microsoft", "Edge", "User Data", "Default", "Cache");
-            filesToDelete.AddRange(GetFilesToDelete(edgePath, "*.*", 0, cancellationToken, System.IO.SearchOption.AllDirectories));
+            filesToDelete.AddRange(GetFilesToDelete(edgePath, "*.*", 0, cancellationToken, SearchOption.AllDirectories));
 
             string firefoxPath = Path.Combine(localAppData, "Mozilla", "Firefox", "Profiles");
             if (Directory.Exists(firefoxPath))
             {
                 foreach (var profile in Directory.GetDirectories(firefoxPath))
                 {
-                    filesToDelete.AddRange(GetFilesToDelete(Path.Combine(profile, "cache2"), "*.*", 0, cancellationToken, System.IO.SearchOption.AllDirectories));
+                    filesToDelete.AddRange(GetFilesToDelete(Path.Combine(profile, "cache2"), "*.*", 0, cancellationToken, SearchOption.AllDirectories));
                 }
             }
             Dispatcher.Invoke(() => _cleanProgress.Value = 35);
@@ -999,14 +999,14 @@ public partial class CleanPage : Page
             // 4. 扫描Windows系统更新缓存
             Dispatcher.Invoke(() => _cleanProgressText.Text = LocalizedStrings.Get("CleanPage_ScanWindowsUpdateCache"));
             string windowsUpdatePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "SoftwareDistribution", "Download");
-            filesToDelete.AddRange(GetFilesToDelete(windowsUpdatePath, "*.*", 0, cancellationToken, System.IO.SearchOption.AllDirectories));
+            filesToDelete.AddRange(GetFilesToDelete(windowsUpdatePath, "*.*", 0, cancellationToken, SearchOption.AllDirectories));
             Dispatcher.Invoke(() => _cleanProgress.Value = 50);
             cancellationToken.ThrowIfCancellationRequested();
 
             // 5. 扫描缩略图缓存
             Dispatcher.Invoke(() => _cleanProgressText.Text = LocalizedStrings.Get("CleanPage_ScanThumbnailCache"));
             string thumbCachePath = Path.Combine(localAppData, "Microsoft", "Windows", "Explorer");
-            filesToDelete.AddRange(GetFilesToDelete(thumbCachePath, "thumbcache_*.db", 0, cancellationToken, System.IO.SearchOption.AllDirectories));
+            filesToDelete.AddRange(GetFilesToDelete(thumbCachePath, "thumbcache_*.db", 0, cancellationToken, SearchOption.AllDirectories));
             Dispatcher.Invoke(() => _cleanProgress.Value = 60);
             cancellationToken.ThrowIfCancellationRequested();
 
@@ -1078,7 +1078,7 @@ public partial class CleanPage : Page
         _cleanProgress.Value = 100;
 
         if (skippedFiles > 0)
-            System.Windows.MessageBox.Show((LocalizedStrings.Format("CleanPage_ValueFilesCannotBeCleanedBecauseTheyAreOccupiedOrHave", skippedFiles)
+            MessageBox.Show((LocalizedStrings.Format("CleanPage_ValueFilesCannotBeCleanedBecauseTheyAreOccupiedOrHave", skippedFiles)
                 + LocalizedStrings.Get("CleanPage_TipSomeSystemFilesRequireAdministratorRightsToDeleteItIs")).Trim(), LocalizedStrings.Get("Common_CleanResults"));
 
         // 计算剩余可清理空间：总空间 - 已清理文件大小
@@ -1103,9 +1103,9 @@ public partial class CleanPage : Page
     /// (such as the old junctions under LocalAppData and Documents) is skipped instead of ending
     /// the whole enumeration.
     /// </summary>
-    private static EnumerationOptions ListOptions(System.IO.SearchOption option) => new()
+    private static EnumerationOptions ListOptions(SearchOption option) => new()
     {
-        RecurseSubdirectories = option == System.IO.SearchOption.AllDirectories,
+        RecurseSubdirectories = option == SearchOption.AllDirectories,
         IgnoreInaccessible = true,
         MatchType = MatchType.Win32,
         AttributesToSkip = 0
@@ -1115,7 +1115,7 @@ public partial class CleanPage : Page
     /// 获取需要清理的文件列表
     /// </summary>
     private List<string> GetFilesToDelete(string directory, string searchPattern, int daysOld,
-        CancellationToken cancellationToken = default, System.IO.SearchOption searchOption = System.IO.SearchOption.AllDirectories)
+        CancellationToken cancellationToken = default, SearchOption searchOption = SearchOption.AllDirectories)
     {
         var files = new List<string>();
 
@@ -1174,7 +1174,7 @@ public partial class CleanPage : Page
             var now = DateTime.Now;
             var cutoffDate = now.AddDays(-daysOld);
 
-            var allFiles = Directory.EnumerateFiles(directory, $"*{extension}", ListOptions(System.IO.SearchOption.AllDirectories));
+            var allFiles = Directory.EnumerateFiles(directory, $"*{extension}", ListOptions(SearchOption.AllDirectories));
             foreach (var file in allFiles)
             {
                 cancellationToken.ThrowIfCancellationRequested();
@@ -1255,7 +1255,7 @@ public partial class CleanPage : Page
     /// <summary>
     /// 微信清理点击事件
     /// </summary>
-    private void WeChatItem_Click(object sender, System.Windows.Input.MouseButtonEventArgs e)
+    private void WeChatItem_Click(object sender, MouseButtonEventArgs e)
     {
         var frame = FindParentFrame();
         frame?.Navigate(new WeChatCleanPage());
@@ -1264,7 +1264,7 @@ public partial class CleanPage : Page
     /// <summary>
     /// QQ清理点击事件
     /// </summary>
-    private void QQItem_Click(object sender, System.Windows.Input.MouseButtonEventArgs e)
+    private void QQItem_Click(object sender, MouseButtonEventArgs e)
     {
         var frame = FindParentFrame();
         frame?.Navigate(new QQCleanPage());
@@ -1273,13 +1273,13 @@ public partial class CleanPage : Page
     /// <summary>
     /// 查找父级Frame
     /// </summary>
-    private System.Windows.Controls.Frame? FindParentFrame()
+    private Frame? FindParentFrame()
     {
         DependencyObject? parent = this;
         while (parent != null)
         {
-            parent = System.Windows.Media.VisualTreeHelper.GetParent(parent);
-            if (parent is System.Windows.Controls.Frame frame)
+            parent = VisualTreeHelper.GetParent(parent);
+            if (parent is Frame frame)
                 return frame;
         }
         return null;
@@ -1482,7 +1482,7 @@ public partial class CleanPage : Page
                     long totalSize = 0;
                     if (Directory.Exists(dir))
                     {
-                        var searchOpt = label == LocalizedStrings.Get("CleanPage_FirefoxBrowserCache") ? System.IO.SearchOption.AllDirectories : System.IO.SearchOption.TopDirectoryOnly;
+                        var searchOpt = label == LocalizedStrings.Get("CleanPage_FirefoxBrowserCache") ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly;
                         var files = GetFilesToDeleteForSlideRecursive(dir, pattern, daysOld, searchOpt);
                         foreach (var file in files)
                         {
@@ -1509,7 +1509,7 @@ public partial class CleanPage : Page
     /// <summary>
     /// 递归获取需要清理的文件列表（用于浏览器缓存等需要子目录的清理）
     /// </summary>
-    private List<string> GetFilesToDeleteForSlideRecursive(string directory, string searchPattern, int daysOld, System.IO.SearchOption option)
+    private List<string> GetFilesToDeleteForSlideRecursive(string directory, string searchPattern, int daysOld, SearchOption option)
     {
         var files = new List<string>();
         try
@@ -1578,7 +1578,7 @@ public partial class CleanPage : Page
                     var dirName = Path.GetFileName(dir);
                     var category = dirCategoryMap.ContainsKey(dirName) ? dirCategoryMap[dirName] : LocalizedStrings.Get("CleanPage_OtherDocuments");
 
-                    var files = Directory.EnumerateFiles(dir, "*.*", ListOptions(System.IO.SearchOption.AllDirectories));
+                    var files = Directory.EnumerateFiles(dir, "*.*", ListOptions(SearchOption.AllDirectories));
                     foreach (var file in files)
                     {
                         try
@@ -1772,7 +1772,7 @@ public partial class CleanPage : Page
 
                 Dispatcher.Invoke(() =>
                 {
-                    System.Windows.MessageBox.Show(uninstallResultMessage, LocalizedStrings.Get("CleanPage_SoftwareUninstallationResults"));
+                    MessageBox.Show(uninstallResultMessage, LocalizedStrings.Get("CleanPage_SoftwareUninstallationResults"));
                 });
 
                 await Dispatcher.InvokeAsync(() =>
@@ -1813,47 +1813,47 @@ public partial class CleanPage : Page
                         var label = item.Label;
 
                         if (label == LocalizedStrings.Get("CleanPage_WindowsTemporaryFiles"))
-                            files = GetFilesToDelete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "Temp"), "*.*", 0, CancellationToken.None, System.IO.SearchOption.TopDirectoryOnly);
+                            files = GetFilesToDelete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "Temp"), "*.*", 0, CancellationToken.None, SearchOption.TopDirectoryOnly);
                         else if (label == LocalizedStrings.Get("CleanPage_WindowsUpdateCache"))
-                            files = GetFilesToDelete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "SoftwareDistribution", "Download"), "*.*", 0, CancellationToken.None, System.IO.SearchOption.TopDirectoryOnly);
+                            files = GetFilesToDelete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "SoftwareDistribution", "Download"), "*.*", 0, CancellationToken.None, SearchOption.TopDirectoryOnly);
                         else if (label == LocalizedStrings.Get("CleanPage_PrefetchFile"))
-                            files = GetFilesToDelete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "Prefetch"), "*.pf", 7, CancellationToken.None, System.IO.SearchOption.TopDirectoryOnly);
+                            files = GetFilesToDelete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "Prefetch"), "*.pf", 7, CancellationToken.None, SearchOption.TopDirectoryOnly);
                         else if (label == LocalizedStrings.Get("CleanPage_SystemLogFiles"))
-                            files = GetFilesToDelete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "System32", "LogFiles"), "*.*", 30, CancellationToken.None, System.IO.SearchOption.TopDirectoryOnly);
+                            files = GetFilesToDelete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "System32", "LogFiles"), "*.*", 30, CancellationToken.None, SearchOption.TopDirectoryOnly);
                         else if (label == LocalizedStrings.Get("CleanPage_CertificateCache"))
-                            files = GetFilesToDelete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "System32", "catroot2"), "*.*", 0, CancellationToken.None, System.IO.SearchOption.TopDirectoryOnly);
+                            files = GetFilesToDelete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "System32", "catroot2"), "*.*", 0, CancellationToken.None, SearchOption.TopDirectoryOnly);
                         else if (label == LocalizedStrings.Get("CleanPage_TemporaryFilesTmp"))
-                            files = GetFilesToDelete(Path.GetTempPath(), "*.tmp", 0, CancellationToken.None, System.IO.SearchOption.TopDirectoryOnly);
+                            files = GetFilesToDelete(Path.GetTempPath(), "*.tmp", 0, CancellationToken.None, SearchOption.TopDirectoryOnly);
                         else if (label == LocalizedStrings.Get("CleanPage_TemporaryLogLog"))
-                            files = GetFilesToDelete(Path.GetTempPath(), "*.log", 7, CancellationToken.None, System.IO.SearchOption.TopDirectoryOnly);
+                            files = GetFilesToDelete(Path.GetTempPath(), "*.log", 7, CancellationToken.None, SearchOption.TopDirectoryOnly);
                         else if (label == LocalizedStrings.Get("CleanPage_BackupFileBak"))
-                            files = GetFilesToDelete(Path.GetTempPath(), "*.bak", _currentSlideType == "Common" ? 30 : 7, CancellationToken.None, System.IO.SearchOption.TopDirectoryOnly);
+                            files = GetFilesToDelete(Path.GetTempPath(), "*.bak", _currentSlideType == "Common" ? 30 : 7, CancellationToken.None, SearchOption.TopDirectoryOnly);
                         else if (label == LocalizedStrings.Get("CleanPage_OldVersionFileOld"))
-                            files = GetFilesToDelete(Path.GetTempPath(), "*.old", 7, CancellationToken.None, System.IO.SearchOption.TopDirectoryOnly);
+                            files = GetFilesToDelete(Path.GetTempPath(), "*.old", 7, CancellationToken.None, SearchOption.TopDirectoryOnly);
                         else if (label == LocalizedStrings.Get("CleanPage_ApplicationLogFile"))
-                            files = GetFilesToDelete(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "*.log", 30, CancellationToken.None, System.IO.SearchOption.TopDirectoryOnly);
+                            files = GetFilesToDelete(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "*.log", 30, CancellationToken.None, SearchOption.TopDirectoryOnly);
                         else if (label == LocalizedStrings.Get("CleanPage_UserTemporaryFiles"))
-                            files = GetFilesToDelete(Path.GetTempPath(), "*.*", 0, CancellationToken.None, System.IO.SearchOption.TopDirectoryOnly);
+                            files = GetFilesToDelete(Path.GetTempPath(), "*.*", 0, CancellationToken.None, SearchOption.TopDirectoryOnly);
                         else if (label == LocalizedStrings.Get("CleanPage_IEBrowserCache"))
-                            files = GetFilesToDelete(Environment.GetFolderPath(Environment.SpecialFolder.InternetCache), "*.*", 0, CancellationToken.None, System.IO.SearchOption.TopDirectoryOnly);
+                            files = GetFilesToDelete(Environment.GetFolderPath(Environment.SpecialFolder.InternetCache), "*.*", 0, CancellationToken.None, SearchOption.TopDirectoryOnly);
                         else if (label == LocalizedStrings.Get("CleanPage_WindowsCache"))
-                            files = GetFilesToDelete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Microsoft", "Windows", "INetCache"), "*.*", 0, CancellationToken.None, System.IO.SearchOption.TopDirectoryOnly);
+                            files = GetFilesToDelete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Microsoft", "Windows", "INetCache"), "*.*", 0, CancellationToken.None, SearchOption.TopDirectoryOnly);
                         else if (label == LocalizedStrings.Get("CleanPage_ChromeBrowserCache"))
-                            files = GetFilesToDelete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Google", "Chrome", "User Data", "Default", "Cache"), "*.*", 0, CancellationToken.None, System.IO.SearchOption.TopDirectoryOnly);
+                            files = GetFilesToDelete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Google", "Chrome", "User Data", "Default", "Cache"), "*.*", 0, CancellationToken.None, SearchOption.TopDirectoryOnly);
                         else if (label == LocalizedStrings.Get("CleanPage_EdgeBrowserCache"))
-                            files = GetFilesToDelete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Microsoft", "Edge", "User Data", "Default", "Cache"), "*.*", 0, CancellationToken.None, System.IO.SearchOption.TopDirectoryOnly);
+                            files = GetFilesToDelete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Microsoft", "Edge", "User Data", "Default", "Cache"), "*.*", 0, CancellationToken.None, SearchOption.TopDirectoryOnly);
                         else if (label == LocalizedStrings.Get("CleanPage_FirefoxBrowserCache"))
-                            files = GetFilesToDelete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Mozilla", "Firefox", "Profiles"), "*.*", 0, CancellationToken.None, System.IO.SearchOption.AllDirectories);
+                            files = GetFilesToDelete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Mozilla", "Firefox", "Profiles"), "*.*", 0, CancellationToken.None, SearchOption.AllDirectories);
                         else if (label == LocalizedStrings.Get("CleanPage_MediaPlayerCache"))
-                            files = GetFilesToDelete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Microsoft", "Windows", "Media Player"), "*.*", 30, CancellationToken.None, System.IO.SearchOption.TopDirectoryOnly);
+                            files = GetFilesToDelete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Microsoft", "Windows", "Media Player"), "*.*", 30, CancellationToken.None, SearchOption.TopDirectoryOnly);
                         else if (label == LocalizedStrings.Get("CleanPage_RecentFileRecords"))
-                            files = GetFilesToDelete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Microsoft", "Windows", "Recent"), "*.*", 30, CancellationToken.None, System.IO.SearchOption.TopDirectoryOnly);
+                            files = GetFilesToDelete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Microsoft", "Windows", "Recent"), "*.*", 30, CancellationToken.None, SearchOption.TopDirectoryOnly);
                         else if (label == LocalizedStrings.Get("CleanPage_LogFileLog"))
-                            files = GetFilesToDelete(Path.GetTempPath(), "*.log", 7, CancellationToken.None, System.IO.SearchOption.TopDirectoryOnly);
+                            files = GetFilesToDelete(Path.GetTempPath(), "*.log", 7, CancellationToken.None, SearchOption.TopDirectoryOnly);
                         else if (label == LocalizedStrings.Get("CleanPage_OldFileOld"))
-                            files = GetFilesToDelete(Path.GetTempPath(), "*.old", 7, CancellationToken.None, System.IO.SearchOption.TopDirectoryOnly);
+                            files = GetFilesToDelete(Path.GetTempPath(), "*.old", 7, CancellationToken.None, SearchOption.TopDirectoryOnly);
                         else if (label == LocalizedStrings.Get("CleanPage_DownloadTemporaryFiles"))
-                            files = GetFilesToDelete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads"), "*.tmp", 0, CancellationToken.None, System.IO.SearchOption.TopDirectoryOnly);
+                            files = GetFilesToDelete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads"), "*.tmp", 0, CancellationToken.None, SearchOption.TopDirectoryOnly);
                         else
                             files = new List<string>();
                     }
@@ -2058,7 +2058,7 @@ public partial class CleanPage : Page
                 _cleanProgressText.Text = LocalizedStrings.Format("CleanPage_ValueCleaningCompletedFreeValue2MB", cleanLabel, totalCleanedMb);
             });
             await Task.Delay(1500);
-            Dispatcher.Invoke(() => System.Windows.MessageBox.Show(resultMessage, LocalizedStrings.Get("Common_CleanResults")));
+            Dispatcher.Invoke(() => MessageBox.Show(resultMessage, LocalizedStrings.Get("Common_CleanResults")));
         }
         catch (OperationCanceledException)
         {
@@ -2088,7 +2088,7 @@ public partial class CleanPage : Page
             if (!Directory.Exists(directory))
                 return files;
 
-            var allFiles = Directory.EnumerateFiles(directory, searchPattern, System.IO.SearchOption.TopDirectoryOnly);
+            var allFiles = Directory.EnumerateFiles(directory, searchPattern, SearchOption.TopDirectoryOnly);
             var now = DateTime.Now;
             var cutoffDate = now.AddDays(-daysOld);
 
