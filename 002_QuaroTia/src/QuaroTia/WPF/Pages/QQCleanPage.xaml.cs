@@ -327,7 +327,7 @@ namespace QuaroTia.WPF.Pages
             grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
             grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
 
-            var checkBox = new System.Windows.Controls.CheckBox
+            var checkBox = new CheckBox
             {
                 IsChecked = item.IsChecked,
                 VerticalAlignment = VerticalAlignment.Center,
@@ -392,7 +392,7 @@ namespace QuaroTia.WPF.Pages
 
         private void ItemCheck_Changed(object? sender, RoutedEventArgs e)
         {
-            if (sender is System.Windows.Controls.CheckBox cb && cb.Tag is QQCleanItem item)
+            if (sender is CheckBox cb && cb.Tag is QQCleanItem item)
             {
                 item.IsChecked = cb.IsChecked ?? false;
                 UpdateTotalSize();
