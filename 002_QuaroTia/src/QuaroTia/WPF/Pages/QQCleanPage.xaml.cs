@@ -688,10 +688,9 @@ namespace QuaroTia.WPF.Pages
                     catch { }
                 }
 
-                // A cancellation raised here is thrown through the outer catch and not swallowed.
-                // This is because catch { } still catches OperationCanceledException. In practice
-                // a cancel inside a nested call is swallowed at that level, and the next
-                // ThrowIfCancellationRequested up the chain rethrows it.
+                // A cancellation raised here is swallowed by the outer catch, as catch { } also
+                // catches OperationCanceledException. Each level then returns, and the next
+                // ThrowIfCancellationRequested in CleanQQCacheAsync rethrows it.
                 foreach (var dir in Directory.EnumerateDirectories(path))
                 {
                     token.ThrowIfCancellationRequested();
