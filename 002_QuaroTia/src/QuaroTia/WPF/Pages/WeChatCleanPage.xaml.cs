@@ -170,10 +170,10 @@ public partial class WeChatCleanPage : Page
                                         {
                                             result.Add(new WeChatCleanItem
                                             {
-                                                Label = $"{userName} - {displayInfo.Item1}",
-                                                Description = displayInfo.Item2,
+                                                Label = $"{userName} - {displayInfo.DisplayName}",
+                                                Description = displayInfo.Description,
                                                 SizeBytes = size,
-                                                Category = displayInfo.Item3,
+                                                Category = displayInfo.Category,
                                                 DirectoryPath = dirPath
                                             });
                                         }
