@@ -486,8 +486,7 @@ public partial class CleanPage : Page
                                     var fullPath = Path.Combine(userDir, subDir);
                                     if (Directory.Exists(fullPath))
                                     {
-                                        var dirSize = GetDirectorySizeForWeChat(fullPath);
-                                        size += dirSize;
+                                        size += GetDirectorySizeForWeChat(fullPath);
                                     }
                                 }
                                 catch (Exception) { }
@@ -509,8 +508,7 @@ public partial class CleanPage : Page
                     {
                         if (Directory.Exists(sub))
                         {
-                            var sz = GetDirectorySizeForWeChat(sub);
-                            size += sz;
+                            size += GetDirectorySizeForWeChat(sub);
                         }
                     }
                     catch (Exception) { }
@@ -523,8 +521,7 @@ public partial class CleanPage : Page
                 if (!Directory.Exists(localApp)) continue;
                 try
                 {
-                    var sz = GetDirectorySizeForWeChat(localApp);
-                    size += sz;
+                    size += GetDirectorySizeForWeChat(localApp);
                 }
                 catch (Exception) { }
             }
@@ -573,8 +570,7 @@ public partial class CleanPage : Page
                         {
                             if (Directory.Exists(cachePath))
                             {
-                                var dirSize = GetDirectorySizeForWeChat(cachePath);
-                                size += dirSize;
+                                size += GetDirectorySizeForWeChat(cachePath);
                             }
                         }
                         catch (Exception) { }
