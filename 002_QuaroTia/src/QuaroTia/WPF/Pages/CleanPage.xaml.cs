@@ -1080,8 +1080,8 @@ public partial class CleanPage : Page
         // 计算剩余可清理空间：总空间 - 已清理文件大小
         try
         {
-            var totalCleanableMb = (_cleanableSizeText.Text + " " + _cleanableSizeUnit.Text).Trim();
-            var totalCleanableBytes = ParseSize(totalCleanableMb);
+            var totalCleanableText = (_cleanableSizeText.Text + " " + _cleanableSizeUnit.Text).Trim();
+            var totalCleanableBytes = ParseSize(totalCleanableText);
             var remainingBytes = Math.Max(0, totalCleanableBytes - totalCleanedBytes);
             double remainingMb = remainingBytes / (1024.0 * 1024.0);
             UpdateCleanableSizeDisplay(remainingMb);
