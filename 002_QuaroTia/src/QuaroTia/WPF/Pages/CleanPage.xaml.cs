@@ -1383,11 +1383,11 @@ public partial class CleanPage : Page
                 (Path.Combine(windowsDir, "System32", "LogFiles"), "*.*", LocalizedStrings.Get("CleanPage_SystemLogFiles"), LocalizedStrings.Get("CleanPage_WindowsSystemOperationLog"), LocalizedStrings.Get("CleanPage_SystemJunk"), 30),
                 (Path.Combine(windowsDir, "System32", "catroot2"), "*.*", LocalizedStrings.Get("CleanPage_CertificateCache"), LocalizedStrings.Get("CleanPage_SystemCertificateVerificationCacheFile"), LocalizedStrings.Get("CleanPage_SystemJunk"), 0),
 
-                (Path.Combine(tempDir), "*.tmp", LocalizedStrings.Get("CleanPage_TemporaryFilesTmp"), LocalizedStrings.Get("CleanPage_TemporaryFilesGeneratedByApplications"), LocalizedStrings.Get("CleanPage_UserGarbage"), 0),
-                (Path.Combine(tempDir), "*.log", LocalizedStrings.Get("CleanPage_TemporaryLogLog"), LocalizedStrings.Get("CleanPage_LogsGeneratedByTheApplication"), LocalizedStrings.Get("CleanPage_UserGarbage"), 7),
-                (Path.Combine(tempDir), "*.bak", LocalizedStrings.Get("CleanPage_BackupFileBak"), LocalizedStrings.Get("CleanPage_BackupGeneratedByApplication"), LocalizedStrings.Get("CleanPage_UserGarbage"), 7),
-                (Path.Combine(tempDir), "*.old", LocalizedStrings.Get("CleanPage_OldVersionFileOld"), LocalizedStrings.Get("CleanPage_OldFilesLeftBehindAfterUpdates"), LocalizedStrings.Get("CleanPage_UserGarbage"), 7),
-                (Path.Combine(localAppData), "*.log", LocalizedStrings.Get("CleanPage_ApplicationLogFile"), LocalizedStrings.Get("CleanPage_LogsForVariousApplications"), LocalizedStrings.Get("CleanPage_UserGarbage"), 30),
+                (tempDir, "*.tmp", LocalizedStrings.Get("CleanPage_TemporaryFilesTmp"), LocalizedStrings.Get("CleanPage_TemporaryFilesGeneratedByApplications"), LocalizedStrings.Get("CleanPage_UserGarbage"), 0),
+                (tempDir, "*.log", LocalizedStrings.Get("CleanPage_TemporaryLogLog"), LocalizedStrings.Get("CleanPage_LogsGeneratedByTheApplication"), LocalizedStrings.Get("CleanPage_UserGarbage"), 7),
+                (tempDir, "*.bak", LocalizedStrings.Get("CleanPage_BackupFileBak"), LocalizedStrings.Get("CleanPage_BackupGeneratedByApplication"), LocalizedStrings.Get("CleanPage_UserGarbage"), 7),
+                (tempDir, "*.old", LocalizedStrings.Get("CleanPage_OldVersionFileOld"), LocalizedStrings.Get("CleanPage_OldFilesLeftBehindAfterUpdates"), LocalizedStrings.Get("CleanPage_UserGarbage"), 7),
+                (localAppData, "*.log", LocalizedStrings.Get("CleanPage_ApplicationLogFile"), LocalizedStrings.Get("CleanPage_LogsForVariousApplications"), LocalizedStrings.Get("CleanPage_UserGarbage"), 30),
             };
 
             foreach (var (dir, pattern, label, desc, cat, daysOld) in cleanDirs)
