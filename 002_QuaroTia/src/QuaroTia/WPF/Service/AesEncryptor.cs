@@ -18,8 +18,8 @@ namespace QuaroTia.WPF.Service
             aes.Padding = PaddingMode.PKCS7;
             ICryptoTransform encryptor = aes.CreateEncryptor(aes.Key, aes.IV);
             using MemoryStream memoryStream = new MemoryStream();
-            using CryptoStream cryptoStream = new CryptoStream((Stream)memoryStream, encryptor, CryptoStreamMode.Write);
-            using StreamWriter streamWriter = new StreamWriter((Stream)cryptoStream);
+            using CryptoStream cryptoStream = new CryptoStream(memoryStream, encryptor, CryptoStreamMode.Write);
+            using StreamWriter streamWriter = new StreamWriter(cryptoStream);
             streamWriter.Write(plainText);
             streamWriter.Flush();
             cryptoStream.FlushFinalBlock();
