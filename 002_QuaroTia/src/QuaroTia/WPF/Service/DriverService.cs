@@ -38,8 +38,7 @@ namespace QuaroTia.WPF.Service
                 Route = serviceName + $"?model={Uri.EscapeDataString(model)}"
             };
 
-            var result = await client.ExecuteAsync<DriverModel>(req);
-            return result;
+            return await client.ExecuteAsync<DriverModel>(req);
         }
 
     }
