@@ -31,9 +31,8 @@ namespace QuaroTia.WPF.Service
             // response whose code is the numeric status and whose msg is the transport error text.
             if (response.StatusCode == HttpStatusCode.OK)
             {
-                var content = response.Content;
                 // Returns null when the body is empty or JSON null.
-                return JsonConvert.DeserializeObject<ApiResponse>(content);
+                return JsonConvert.DeserializeObject<ApiResponse>(response.Content);
             }
             else
             {
@@ -57,8 +56,7 @@ namespace QuaroTia.WPF.Service
             var response = await client.ExecuteAsync(request);
             if (response.StatusCode == HttpStatusCode.OK)
             {
-                var content = response.Content;
-                return JsonConvert.DeserializeObject<ApiResponse<T>>(content);
+                return JsonConvert.DeserializeObject<ApiResponse<T>>(response.Content);
             }
             else
             {
