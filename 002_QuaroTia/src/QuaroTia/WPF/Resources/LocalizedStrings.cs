@@ -20,10 +20,9 @@ namespace QuaroTia.WPF.Resources
             {
                 return EditionConfig.Current.ProductName;
             }
-            var resManager = Resource.ResourceManager;
 
             // Try to get the string from the resource for the current resource culture
-            var result = resManager.GetString(key, Resource.Culture);
+            var result = Resource.ResourceManager.GetString(key, Resource.Culture);
 
             // If not found, return the key itself
             return result ?? key;
