@@ -155,10 +155,10 @@ public sealed class HardwareInfoService
             var totalGb = computerInfo.TotalPhysicalMemory / 1024d / 1024d / 1024d;
             // Identical speeds across modules are collapsed, e.g. two 4800 MHz sticks show one
             // "4800 MHz".
-            var speeds = Enumerable.Distinct(QueryValues(
+            var speeds = QueryValues(
                 "SELECT ConfiguredClockSpeed FROM Win32_PhysicalMemory",
                 item => item["ConfiguredClockSpeed"]?.ToString()
-            ));
+            ).Distinct();
             var speedText = speeds.Select(speed => $"{speed} MHz").ToArray();
             return speedText.Length == 0
                 ? $"{totalGb:F1} GB"
