@@ -11,7 +11,7 @@ using QuaroTia.WPF.Windows;
 
 namespace QuaroTia.WPF.Pages;
 
-public partial class SystemMemoryPage : System.Windows.Controls.Page, System.ComponentModel.INotifyPropertyChanged
+public partial class SystemMemoryPage : Page, INotifyPropertyChanged
 {
     /// <summary>
     /// Backing fields for the bound properties; each setter raises PropertyChanged only when the
@@ -82,11 +82,11 @@ public partial class SystemMemoryPage : System.Windows.Controls.Page, System.Com
     
     public ObservableCollection<ProcessInfo> Processes { get; } = [];
     
-    public event System.ComponentModel.PropertyChangedEventHandler? PropertyChanged;
+    public event PropertyChangedEventHandler? PropertyChanged;
     
     protected void OnPropertyChanged([CallerMemberName] string? propertyName = null)
     {
-        PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
     }
     
     public SystemMemoryPage()
@@ -230,7 +230,7 @@ public partial class SystemMemoryPage : System.Windows.Controls.Page, System.Com
         }
     }
 
-    private System.Windows.Media.Imaging.BitmapImage GetProcessIcon(System.Diagnostics.Process process)
+    private BitmapImage GetProcessIcon(System.Diagnostics.Process process)
     {
         try
         {
@@ -240,7 +240,7 @@ public partial class SystemMemoryPage : System.Windows.Controls.Page, System.Com
             if (icon != null)
             {
                 using var bitmap = icon.ToBitmap();
-                var bitmapImage = new System.Windows.Media.Imaging.BitmapImage();
+                var bitmapImage = new BitmapImage();
 
                 using (var stream = new System.IO.MemoryStream())
                 {
@@ -252,7 +252,7 @@ public partial class SystemMemoryPage : System.Windows.Controls.Page, System.Com
                     bitmapImage.StreamSource = stream;
                     // OnLoad decodes the image during EndInit, which is what allows the stream to
                     // be disposed when the using block ends.
-                    bitmapImage.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
+                    bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
                     bitmapImage.EndInit();
                     // Freezing makes the image read-only and usable from any thread.
                     bitmapImage.Freeze();
@@ -268,10 +268,10 @@ public partial class SystemMemoryPage : System.Windows.Controls.Page, System.Com
         return GetDefaultAppIcon();
     }
     
-    private System.Windows.Media.Imaging.BitmapImage GetDefaultAppIcon()
+    private BitmapImage GetDefaultAppIcon()
     {
         using var defaultIcon = System.Drawing.SystemIcons.Application.ToBitmap();
-        var bitmapImage = new System.Windows.Media.Imaging.BitmapImage();
+        var bitmapImage = new BitmapImage();
         
         using (var stream = new System.IO.MemoryStream())
         {
@@ -280,7 +280,7 @@ public partial class SystemMemoryPage : System.Windows.Controls.Page, System.Com
             
             bitmapImage.BeginInit();
             bitmapImage.StreamSource = stream;
-            bitmapImage.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
+            bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
             bitmapImage.EndInit();
             bitmapImage.Freeze();
         }
@@ -292,7 +292,7 @@ public partial class SystemMemoryPage : System.Windows.Controls.Page, System.Com
     {
         if (System.Windows.Window.GetWindow(this) is MainWindow mainWindow)
         {
-            var rootFrame = mainWindow.FindName("_rootFrame") as System.Windows.Controls.Frame;
+            var rootFrame = mainWindow.FindName("_rootFrame") as Frame;
             rootFrame?.Navigate(new DeviceStatusPage());
         }
     }
@@ -369,7 +369,7 @@ public partial class SystemMemoryPage : System.Windows.Controls.Page, System.Com
     private void _endProcessButton_Click(object sender, System.Windows.RoutedEventArgs e)
     {
         // The button's Tag is bound to ProcessId, so a non-int Tag is ignored.
-        if (sender is System.Windows.Controls.Button button && button.Tag is int processId)
+        if (sender is Button button && button.Tag is int processId)
         {
             EndProcess(processId);
         }
@@ -415,19 +415,19 @@ public partial class SystemMemoryPage : System.Windows.Controls.Page, System.Com
 
     private void ProcessItem_MouseEnter(object sender, MouseEventArgs e)
     {
-        if (sender is System.Windows.Controls.Border border)
+        if (sender is Border border)
         {
             // A new brush on every hover; the leave colour must match the template's #F9FAFB
             // background.
-            border.Background = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(0xEF, 0xF6, 0xFF));
+            border.Background = new SolidColorBrush(Color.FromRgb(0xEF, 0xF6, 0xFF));
         }
     }
 
     private void ProcessItem_MouseLeave(object sender, MouseEventArgs e)
     {
-        if (sender is System.Windows.Controls.Border border)
+        if (sender is Border border)
         {
-            border.Background = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(0xF9, 0xFA, 0xFB));
+            border.Background = new SolidColorBrush(Color.FromRgb(0xF9, 0xFA, 0xFB));
         }
     }
 }
@@ -439,5 +439,5 @@ public class ProcessInfo
     public long MemoryBytes { get; set; }
     public double MemoryUsageGB { get; set; }
     public double MemoryUsagePercent { get; set; }
-    public System.Windows.Media.Imaging.BitmapImage? Icon { get; set; }
+    public BitmapImage? Icon { get; set; }
 }
