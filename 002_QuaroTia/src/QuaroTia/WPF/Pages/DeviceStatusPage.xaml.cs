@@ -35,7 +35,7 @@ public partial class DeviceStatusPage
     private CancellationTokenSource? _cts;
     private DateTime _lastNetworkTime = DateTime.MinValue;
     private Task? _refreshTask;
-    private System.Diagnostics.PerformanceCounter? _cpuCounter;
+    private PerformanceCounter? _cpuCounter;
     private long _lastTotalUploadBytes;
     private long _lastTotalDownloadBytes;
     private readonly Lib.Services.PopupBlockService _popupBlockService = IoCContainer.Resolve<Lib.Services.PopupBlockService>();
@@ -191,7 +191,7 @@ public partial class DeviceStatusPage
             // CPU 使用率
             if (_cpuCounter == null)
             {
-                _cpuCounter = new System.Diagnostics.PerformanceCounter("Processor", "% Processor Time", "_Total");
+                _cpuCounter = new PerformanceCounter("Processor", "% Processor Time", "_Total");
                 // 第一次 NextValue() 返回的是0，需要先调用一次
                 _cpuCounter.NextValue();
             }
@@ -340,8 +340,8 @@ public partial class DeviceStatusPage
 
         if (uploadSpeedMBs == 0 && downloadSpeedMBs == 0)
         {
-            _networkUploadText.Text = QuaroTia.WPF.Resources.LocalizedStrings.Get("DeviceInfoStatusPage_UploadIdle");
-            _networkDownloadText.Text = QuaroTia.WPF.Resources.LocalizedStrings.Get("DeviceInfoStatusPage_DownloadIdle");
+            _networkUploadText.Text = LocalizedStrings.Get("DeviceInfoStatusPage_UploadIdle");
+            _networkDownloadText.Text = LocalizedStrings.Get("DeviceInfoStatusPage_DownloadIdle");
         }
         else
         {

@@ -212,7 +212,7 @@ namespace QuaroTia.WPF.Pages
             SubmitButton.Content = LocalizedStrings.Get("FeedbackPage_Submitting");
             try
             {
-                var attachmentUrls = new System.Collections.Generic.List<string>();
+                var attachmentUrls = new List<string>();
                 // Uploads run one at a time in list order, so the joined URLs keep the order the
                 // user chose. The first failing upload throws into the catch below, and the form
                 // is left unchanged.

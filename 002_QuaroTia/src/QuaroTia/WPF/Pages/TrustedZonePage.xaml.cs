@@ -133,7 +133,7 @@ public partial class TrustedZonePage : Wpf.Ui.Controls.UiPage
         try
         {
             // Tag is bound to the item's Path in the template; anything else is ignored.
-            if (sender is System.Windows.Controls.Button button && button.Tag is string path)
+            if (sender is Button button && button.Tag is string path)
             {
                 // Only an explicit true from the dialog proceeds; false or null cancels.
                 if (CustomDialogWindow.ShowDialog(LocalizedStrings.Get("TrustedZonePage_ConfirmRemoval"), LocalizedStrings.Format("TrustedZonePage_AreYouSureYouWantToMoveValueOutOfTheTrustZone", path)) == true)
@@ -163,7 +163,7 @@ public partial class TrustedZonePage : Wpf.Ui.Controls.UiPage
         {
             if (System.Windows.Window.GetWindow(this) is MainWindow mainWindow)
             {
-                var rootFrame = mainWindow.FindName("_rootFrame") as System.Windows.Controls.Frame;
+                var rootFrame = mainWindow.FindName("_rootFrame") as Frame;
                 rootFrame?.Navigate(new SecurityPage());
             }
         }
