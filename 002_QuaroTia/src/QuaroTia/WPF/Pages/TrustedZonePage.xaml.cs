@@ -66,18 +66,18 @@ public partial class TrustedZonePage : Wpf.Ui.Controls.UiPage
     {
         try
         {
-            var folderDialog = new OpenFileDialog
+            var fileDialog = new OpenFileDialog
             {
                 Title = LocalizedStrings.Get("TrustedZonePage_SelectFilesToAddToTheTrustZone"),
                 Filter = LocalizedStrings.Get("TrustedZonePage_AllFiles"),
                 Multiselect = false
             };
 
-            if (folderDialog.ShowDialog() == true)
+            if (fileDialog.ShowDialog() == true)
             {
                 // A false result is treated as a rights problem and reported with the
                 // administrator hint; exceptions get the generic message instead.
-                var result = await _securityService.AddTrustedItemAsync(folderDialog.FileName).ConfigureAwait(true);
+                var result = await _securityService.AddTrustedItemAsync(fileDialog.FileName).ConfigureAwait(true);
                 if (result)
                 {
                     ShowToastNotification(LocalizedStrings.Get("Common_Success"), LocalizedStrings.Get("TrustedZonePage_FileAddedToTrustZone"), false);
