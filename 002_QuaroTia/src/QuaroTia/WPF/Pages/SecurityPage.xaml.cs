@@ -45,10 +45,10 @@ public partial class SecurityPage : Wpf.Ui.Controls.UiPage
         try
         {
             // The six calls run concurrently and WhenAll returns their lists in argument order, so
-            // tasks[0]..tasks[5] must stay aligned with the category rows below.
+            // results[0]..results[5] must stay aligned with the category rows below.
             // ConfigureAwait(true) resumes on the UI thread, which the grid building after it
             // needs.
-            var tasks = await Task.WhenAll(
+            var results = await Task.WhenAll(
                 _securityService.GetVirusThreatProtectionAsync(),
                 _securityService.GetFirewallProtectionAsync(),
                 _securityService.GetAppBrowserControlAsync(),
@@ -59,12 +59,12 @@ public partial class SecurityPage : Wpf.Ui.Controls.UiPage
 
             var categories = new[]
             {
-                ("病毒和威胁防护", "监视设备的威胁并实时保护设备免受恶意软件侵扰。", SymbolRegular.ShieldCheckmark24, tasks[0]),
-                ("防火墙和网络保护", "通过防火墙保护设备免受网络威胁和未经授权的访问。", SymbolRegular.ShieldCheckmark24, tasks[1]),
-                ("应用和浏览器控制", "使用 SmartScreen 和 Exploit 保护增强应用和浏览器安全性。", SymbolRegular.Globe24, tasks[2]),
-                ("设备安全性", "通过安全启动、TPM 和虚拟化安全提供更高级别的硬件安全。", SymbolRegular.DeveloperBoard24, tasks[3]),
-                ("设备性能和运行状况", "检查 Windows Update 和存储空间状态，确保设备高效运行。", SymbolRegular.Heart24, tasks[4]),
-                ("保护历史记录", "查看 Windows Defender 的最新保护操作和安全建议。", SymbolRegular.History24, tasks[5])
+                ("病毒和威胁防护", "监视设备的威胁并实时保护设备免受恶意软件侵扰。", SymbolRegular.ShieldCheckmark24, results[0]),
+                ("防火墙和网络保护", "通过防火墙保护设备免受网络威胁和未经授权的访问。", SymbolRegular.ShieldCheckmark24, results[1]),
+                ("应用和浏览器控制", "使用 SmartScreen 和 Exploit 保护增强应用和浏览器安全性。", SymbolRegular.Globe24, results[2]),
+                ("设备安全性", "通过安全启动、TPM 和虚拟化安全提供更高级别的硬件安全。", SymbolRegular.DeveloperBoard24, results[3]),
+                ("设备性能和运行状况", "检查 Windows Update 和存储空间状态，确保设备高效运行。", SymbolRegular.Heart24, results[4]),
+                ("保护历史记录", "查看 Windows Defender 的最新保护操作和安全建议。", SymbolRegular.History24, results[5])
             };
 
             // On any failure from a service call the catch leaves the content empty, and the
