@@ -355,7 +355,7 @@ namespace QuaroTia.WPF.Pages
                             {
                                 // 单个进程的 CPU 使用率（与任务管理器计算方式一致）
                                 // 注意：某个进程可能占用 100% CPU（单个核心满载），这在任务管理器中也会显示
-                                cpuPercent = ((currentCpuTime - lastTime) / 10000000.0 / timeDiff / _cpuCoreCount) * 100;
+                                cpuPercent = ((currentCpuTime - lastTime) / (double)TimeSpan.TicksPerSecond / timeDiff / _cpuCoreCount) * 100;
                             }
                         }
                         // The baseline is stored for every live process, even ones that later drop
