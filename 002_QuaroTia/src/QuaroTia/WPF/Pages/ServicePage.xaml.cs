@@ -682,9 +682,6 @@ public partial class ServicePage : Page, INotifyPropertyChanged
                     {
                         string deviceName = obj["Name"]?.ToString() ?? LocalizedStrings.Get("ServicePage_UnknownNetworkAdapter");
                         string deviceDescription = obj["Description"]?.ToString() ?? "";
-                        // These two values are read but not used in the row.
-                        var netEnabled = obj["NetEnabled"]; // 未使用
-                        var macAddress = obj["MACAddress"]?.ToString(); // 未使用
 
                         // The unknown-adapter fallback on a null Name means this check only drops
                         // blank names.
