@@ -994,11 +994,11 @@ public partial class ServicePage : Page, INotifyPropertyChanged
 
                         // Bluetooth entries are exempt only from the "Microsoft" name filter. The
                         // other name filters apply to them as well.
-                        bool isRelevantDevice = !string.IsNullOrEmpty(deviceClass) && deviceClass.Contains("Bluetooth");
+                        bool isBluetoothDevice = !string.IsNullOrEmpty(deviceClass) && deviceClass.Contains("Bluetooth");
 
                         // 过滤掉系统组件和通用设备，除非是蓝牙设备
                         if (string.IsNullOrWhiteSpace(deviceName) ||
-                            (!isRelevantDevice && deviceName.Contains("Microsoft")) ||
+                            (!isBluetoothDevice && deviceName.Contains("Microsoft")) ||
                             deviceName.Contains("PCI Express") || deviceName.Contains("ACPI") ||
                             deviceName.Contains("USB Root Hub") || deviceName.Contains("Composite"))
                             continue;
