@@ -44,7 +44,7 @@ public partial class DeviceStatusPage
     {
         InitializeComponent();
 
-        IsVisibleChanged += BatteryPage_IsVisibleChanged;
+        IsVisibleChanged += DeviceStatusPage_IsVisibleChanged;
 
         // Each card opens the page or drawer of its job; the optimize button handles its own click,
         // so pressing it does not also open the memory page.
@@ -68,7 +68,7 @@ public partial class DeviceStatusPage
         _memoryOptimizeButton.IsEnabled = true;
     }
 
-    private async void BatteryPage_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+    private async void DeviceStatusPage_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
     {
         if (IsVisible)
         {
