@@ -196,7 +196,7 @@ public partial class DeviceStatusPage
                 _cpuCounter.NextValue();
             }
             // 获取 CPU 使用率，保留整数
-            int usage = (int)Math.Round((double)_cpuCounter.NextValue());
+            int usage = (int)Math.Round(_cpuCounter.NextValue());
             if (usage < 0) usage = 0;
             else if (usage > 100) usage = 100;
             
