@@ -9,7 +9,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using QuaroTia.WPF.Dialogs;
 using QuaroTia.WPF.Resources;
 using QuaroTia.WPF.Controls.Drawers;
 using QuaroTia.WPF.Windows;
