@@ -86,24 +86,24 @@ public partial class MemoryGaugeControl
         var y = waveY;
         // Crests sit 5 px above the level and troughs 5 px below. Four 90 px segments make the
         // wave 360 px wide. The shape closes down to y = 180 so the fill reaches the bottom.
-        var x2 = waveY - 5;
+        var crestY = waveY - 5;
         const double waveWidth = 90;
         // Invariant numbers, so a culture with a decimal comma cannot break the path syntax.
         var wavePath = string.Create(CultureInfo.InvariantCulture,
-                       $"M0,180 L0,{y} Q{waveWidth / 2},{x2} {waveWidth},{y} " +
+                       $"M0,180 L0,{y} Q{waveWidth / 2},{crestY} {waveWidth},{y} " +
                        $"Q{waveWidth * 1.5},{y + 5} {waveWidth * 2},{y} " +
-                       $"Q{waveWidth * 2.5},{x2} {waveWidth * 3},{y} " +
+                       $"Q{waveWidth * 2.5},{crestY} {waveWidth * 3},{y} " +
                        $"Q{waveWidth * 3.5},{y + 5} {waveWidth * 4},{y} L{waveWidth * 4},180 L0,180 Z");
         _wavePath.Data = Geometry.Parse(wavePath);
 
         // The second wave runs 4 px lower with a 3 px amplitude. It comes later in the XAML, so it
         // is drawn over the first.
         var y2 = waveY + 4;
-        var x2_2 = y2 - 3;
+        var crestY2 = y2 - 3;
         var wavePath2 = string.Create(CultureInfo.InvariantCulture,
-                        $"M0,180 L0,{y2} Q{waveWidth / 2},{x2_2} {waveWidth},{y2} " +
+                        $"M0,180 L0,{y2} Q{waveWidth / 2},{crestY2} {waveWidth},{y2} " +
                         $"Q{waveWidth * 1.5},{y2 + 3} {waveWidth * 2},{y2} " +
-                        $"Q{waveWidth * 2.5},{x2_2} {waveWidth * 3},{y2} " +
+                        $"Q{waveWidth * 2.5},{crestY2} {waveWidth * 3},{y2} " +
                         $"Q{waveWidth * 3.5},{y2 + 3} {waveWidth * 4},{y2} L{waveWidth * 4},180 L0,180 Z");
         _wavePath2.Data = Geometry.Parse(wavePath2);
     }
