@@ -40,10 +40,10 @@ namespace QuaroTia.WPF.Utils
                     else
                     {
                         // 如果指向了具体账号或其他目录，尝试向上取一级如果是 WeChat Files
-                        string parentTemp = Directory.GetParent(regPath)?.FullName;
-                        if (!string.IsNullOrEmpty(parentTemp) && HasWeChatStructure(parentTemp))
+                        string parentPath = Directory.GetParent(regPath)?.FullName;
+                        if (!string.IsNullOrEmpty(parentPath) && HasWeChatStructure(parentPath))
                         {
-                            AddIfNew(result, parentTemp);
+                            AddIfNew(result, parentPath);
                         }
                         else
                         {
@@ -231,7 +231,7 @@ namespace QuaroTia.WPF.Utils
                 {
                     try
                     {
-                        var _ = Directory.GetCreationTime(dir);
+                        Directory.GetCreationTime(dir);
                         result.Add(dir);
                     }
                     catch (UnauthorizedAccessException) { }
