@@ -14,7 +14,7 @@ namespace QuaroTia.WPF.Controls.Drawers;
 /// Shared base for the clean drawers: holds the item list, the loading flag that swaps the spinner
 /// for the list, and the callback run on the checked items.
 /// </summary>
-public abstract class CleanToolDrawerBase : System.Windows.Controls.UserControl, IDrawerContent, INotifyPropertyChanged
+public abstract class CleanToolDrawerBase : UserControl, IDrawerContent, INotifyPropertyChanged
 {
     private Action<List<SlideCleanItem>>? _execute;
     private bool _isLoading;
