@@ -143,7 +143,7 @@ namespace QuaroTia.WPF.Windows
                 oldDrawer.CloseRequested -= Drawer_CloseRequested;
             drawer.CloseRequested += Drawer_CloseRequested;
             _drawerContent.Content = drawer;
-            _demoDrawerHost.IsRightDrawerOpen = true;
+            _drawerHost.IsRightDrawerOpen = true;
         }
 
         private PopupBlockDrawer CreatePopupBlockDrawer()
@@ -195,7 +195,7 @@ namespace QuaroTia.WPF.Windows
         /// </summary>
         public void CloseDrawer()
         {
-            _demoDrawerHost.IsRightDrawerOpen = false;
+            _drawerHost.IsRightDrawerOpen = false;
         }
 
         private void Drawer_CloseRequested(object sender, EventArgs e)
