@@ -29,7 +29,7 @@ namespace QuaroTia.WPF.Utils
             // check that showing the window starts; its result appears in the window's snackbar.
             menu.Items.Add(Resource.SettingsPage_CheckUpdatesButton_Content, null, (_, _) =>
             {
-                window.CheckForUpdates2(true);
+                window.CheckForUpdates(true);
                 window.BringToForeground();
             });
             menu.Items.Add(Resource.Exit, null, (_, _) =>

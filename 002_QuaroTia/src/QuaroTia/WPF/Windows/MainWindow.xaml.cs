@@ -381,7 +381,7 @@ namespace QuaroTia.WPF.Windows
 
             if (WindowState != WindowState.Minimized)
                 SetEfficiencyMode(false);
-            CheckForUpdates2Async();
+            CheckForUpdatesAsync();
         }
 
         // ── Bottom bar indicator event handlers ────
@@ -634,9 +634,9 @@ namespace QuaroTia.WPF.Windows
         /// A fire-and-forget entry point: callers cannot await it, so any failure surfaces on the
         /// dispatcher.
         /// </summary>
-        public async void CheckForUpdates2(bool manualCheck = false)
+        public async void CheckForUpdates(bool manualCheck = false)
         {
-            await CheckForUpdates2Async(manualCheck);
+            await CheckForUpdatesAsync(manualCheck);
         }
 
         /// <summary>
@@ -644,7 +644,7 @@ namespace QuaroTia.WPF.Windows
         /// Manual or forced checks pass true to ShouldCheck and skip its throttle. RecordCheck runs
         /// in finally, so a failed check still counts as a check.
         /// </summary>
-        public async Task CheckForUpdates2Async(bool manualCheck = false, bool forceCheck = false)
+        public async Task CheckForUpdatesAsync(bool manualCheck = false, bool forceCheck = false)
         {
             if (_isCheckingForUpdates)
                 return;
@@ -680,7 +680,7 @@ namespace QuaroTia.WPF.Windows
             {
                 Interval = TimeSpan.FromMinutes(15),
             };
-            _automaticUpdateCheckTimer.Tick += async (_, _) => await CheckForUpdates2Async();
+            _automaticUpdateCheckTimer.Tick += async (_, _) => await CheckForUpdatesAsync();
             _automaticUpdateCheckTimer.Start();
         }
 
