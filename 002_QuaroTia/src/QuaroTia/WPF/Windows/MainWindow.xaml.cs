@@ -854,7 +854,7 @@ namespace QuaroTia.WPF.Windows
                 var prioState = enabled ? PROCESS_CREATION_FLAGS.IDLE_PRIORITY_CLASS : PROCESS_CREATION_FLAGS.NORMAL_PRIORITY_CLASS;
                 PInvoke.SetPriorityClass(PInvoke.GetCurrentProcess(), prioState);
 
-                var test = new PROCESS_POWER_THROTTLING_STATE
+                var powerThrottling = new PROCESS_POWER_THROTTLING_STATE
                 {
                     Version = global::Windows.Win32.PInvoke.PROCESS_POWER_THROTTLING_CURRENT_VERSION, // 1
                     ControlMask = global::Windows.Win32.PInvoke.PROCESS_POWER_THROTTLING_EXECUTION_SPEED, // 1
@@ -866,7 +866,7 @@ namespace QuaroTia.WPF.Windows
                 // allocation never happened.
                 var size = Marshal.SizeOf<PROCESS_POWER_THROTTLING_STATE>();
                 pointer = Marshal.AllocHGlobal(size);
-                Marshal.StructureToPtr(test, pointer, false);
+                Marshal.StructureToPtr(powerThrottling, pointer, false);
 
                 // Process Information Class PROCESS_INFORMATION_CLASS.ProcessPowerThrottling
                 PInvoke.SetProcessInformation(PInvoke.GetCurrentProcess(), PROCESS_INFORMATION_CLASS.ProcessPowerThrottling, pointer.ToPointer(), (uint)size);
@@ -940,9 +940,9 @@ namespace QuaroTia.WPF.Windows
                 {
                     BlockedCountDisplay = string.Format(Resource.PopupBlockManage_EnabledRule, PopupRuleLocalization.GetDisplayName(rule.Name))
                 };
-                vm.PropertyChanged += (_, e2) =>
+                vm.PropertyChanged += (_, e) =>
                 {
-                    if (e2.PropertyName == nameof(PopupRuleViewModel.Enabled))
+                    if (e.PropertyName == nameof(PopupRuleViewModel.Enabled))
                     {
                         _popupBlockService.SetRuleEnabled(rule.Name, vm.Enabled);
                     }
