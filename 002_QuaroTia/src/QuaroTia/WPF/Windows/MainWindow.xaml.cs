@@ -67,7 +67,7 @@ namespace QuaroTia.WPF.Windows
         private readonly ObservableCollection<RightClickItem> _rightClickItems = new();
 
         private TrayHelper? _trayHelper;
-        private Utils.AccelerationBallWindow? _accelerationBall;
+        private AccelerationBallWindow? _accelerationBall;
         private DispatcherTimer? _automaticUpdateCheckTimer;
         private bool _isCheckingForUpdates;
         private bool _isUpdateIndicatorDismissed;
@@ -122,7 +122,7 @@ namespace QuaroTia.WPF.Windows
             // An unknown drawer type throws rather than opening an empty drawer.
             IDrawerContent drawer = type switch
             {
-                DrawerType.HardwareInfo => new Controls.Drawers.HardwareInfoDrawer(),
+                DrawerType.HardwareInfo => new HardwareInfoDrawer(),
                 DrawerType.PopupBlock => CreatePopupBlockDrawer(),
                 DrawerType.RightClickManagement => CreateRightClickDrawer(),
                 DrawerType.StartupManagement => new StartupManagementDrawer(_startupItems),
@@ -280,7 +280,7 @@ namespace QuaroTia.WPF.Windows
         /// </summary>
         private void ShowAccelerationBall()
         {
-            _accelerationBall ??= new Windows.Utils.AccelerationBallWindow();
+            _accelerationBall ??= new AccelerationBallWindow();
             _accelerationBall.Show();
             _applicationSettings.Store.AccelerationBallEnabled = true;
             _applicationSettings.SynchronizeStore();
@@ -784,7 +784,7 @@ namespace QuaroTia.WPF.Windows
         {
             if (_userSettings.Store.IsLoggedIn)
             {
-                Window window = new Utils.UserInfoWindow();
+                Window window = new UserInfoWindow();
                 window.Owner = this;
                 window.Closed += (s, e) =>
                 {
@@ -794,7 +794,7 @@ namespace QuaroTia.WPF.Windows
             }
             else
             {
-                Window window = new Utils.LoginWindow();
+                Window window = new LoginWindow();
                 window.Owner = this;
                 window.WindowStartupLocation = WindowStartupLocation.Manual;
                 window.Left = this.Left + (this.Width - window.Width) / 2;
@@ -809,7 +809,7 @@ namespace QuaroTia.WPF.Windows
 
         private void ShowDeviceInfoWindow()
         {
-            Window window = new Utils.DeviceInformationWindow();
+            Window window = new DeviceInformationWindow();
             window.Owner = this;
             window.ShowDialog();
         }
@@ -820,7 +820,7 @@ namespace QuaroTia.WPF.Windows
         /// </summary>
         public void ShowUpdateWindow()
         {
-            Window window = new Utils.UpdateWindow();
+            Window window = new UpdateWindow();
             window.Owner = this;
             window.ShowDialog();
             _isUpdateIndicatorDismissed = true;
@@ -856,9 +856,9 @@ namespace QuaroTia.WPF.Windows
 
                 var powerThrottling = new PROCESS_POWER_THROTTLING_STATE
                 {
-                    Version = global::Windows.Win32.PInvoke.PROCESS_POWER_THROTTLING_CURRENT_VERSION, // 1
-                    ControlMask = global::Windows.Win32.PInvoke.PROCESS_POWER_THROTTLING_EXECUTION_SPEED, // 1
-                    StateMask = enabled ? global::Windows.Win32.PInvoke.PROCESS_POWER_THROTTLING_EXECUTION_SPEED : 0u, // 1 or 0
+                    Version = PInvoke.PROCESS_POWER_THROTTLING_CURRENT_VERSION, // 1
+                    ControlMask = PInvoke.PROCESS_POWER_THROTTLING_EXECUTION_SPEED, // 1
+                    StateMask = enabled ? PInvoke.PROCESS_POWER_THROTTLING_EXECUTION_SPEED : 0u, // 1 or 0
                 };
 
                 // The struct is copied into unmanaged memory for SetProcessInformation.
