@@ -389,10 +389,10 @@ public partial class AccelerationBallWindow : Window
         // because the sweep is not over 180°.
         var endAngle = 90 + arcLength;
 
-        System.Windows.Point PointOnCircle(double angle)
+        Point PointOnCircle(double angle)
         {
             var radians = angle * Math.PI / 180;
-            return new System.Windows.Point(
+            return new Point(
                 center + radius * Math.Cos(radians),
                 center + radius * Math.Sin(radians));
         }
@@ -403,7 +403,7 @@ public partial class AccelerationBallWindow : Window
         figure.Segments.Add(new System.Windows.Media.ArcSegment
         {
             Point = end,
-            Size = new System.Windows.Size(radius, radius),
+            Size = new Size(radius, radius),
             SweepDirection = System.Windows.Media.SweepDirection.Clockwise,
             IsLargeArc = arcLength > 180
         });
@@ -433,12 +433,12 @@ public partial class AccelerationBallWindow : Window
     {
         if (sender is not ContextMenu menu) return;
         var store = _settings.Store;
-        foreach (var item in menu.Items.OfType<System.Windows.Controls.MenuItem>())
+        foreach (var item in menu.Items.OfType<MenuItem>())
         {
             // The auto-snap item is found by its Tag, and the toggle is synced with the stored
             // setting.
             if ((item.Tag as string) != "AutoSnap") continue;
-            if (System.Windows.LogicalTreeHelper.FindLogicalNode(item, "AutoSnapToggle") is System.Windows.Controls.Primitives.ToggleButton toggle)
+            if (LogicalTreeHelper.FindLogicalNode(item, "AutoSnapToggle") is System.Windows.Controls.Primitives.ToggleButton toggle)
             {
                 toggle.IsChecked = store.AccelerationBallAutoSnap;
             }
@@ -446,9 +446,9 @@ public partial class AccelerationBallWindow : Window
         }
     }
 
-    private void Ball_ContextMenuOpening(object sender, System.Windows.Controls.ContextMenuEventArgs e)
+    private void Ball_ContextMenuOpening(object sender, ContextMenuEventArgs e)
     {
-        if (sender is not System.Windows.FrameworkElement target
+        if (sender is not FrameworkElement target
             || target.ContextMenu is not { } contextMenu) return;
 
         // The menu is shared by the ball view and the docked view. Its target and placement are
@@ -459,7 +459,7 @@ public partial class AccelerationBallWindow : Window
     }
 
     private System.Windows.Controls.Primitives.CustomPopupPlacement[] PlaceBallMenu(
-        Size popupSize, Size targetSize, System.Windows.Point offset)
+        Size popupSize, Size targetSize, Point offset)
     {
         var area = SystemParameters.WorkArea;
         // The menu opens above the ball when there is no room for it below.
@@ -480,7 +480,7 @@ public partial class AccelerationBallWindow : Window
         return
         [
             new System.Windows.Controls.Primitives.CustomPopupPlacement(
-                new System.Windows.Point(x, openAboveBall ? -popupSize.Height : targetSize.Height),
+                new Point(x, openAboveBall ? -popupSize.Height : targetSize.Height),
                 System.Windows.Controls.Primitives.PopupPrimaryAxis.None)
         ];
     }
