@@ -159,7 +159,7 @@ public class RightClickItem : INotifyPropertyChanged
     public string RegistryPath { get; set; } = "";
     public string RegistrySubPath { get; set; } = "";
 
-    public Microsoft.Win32.RegistryKey? RegistryRoot { get; set; }
+    public RegistryKey? RegistryRoot { get; set; }
 
     private bool _isEnabled;
 
@@ -200,7 +200,7 @@ public class RightClickItem : INotifyPropertyChanged
             else
             {
                 // 禁用：写入 Extended 键（空字符串）
-                key.SetValue("Extended", "", Microsoft.Win32.RegistryValueKind.String);
+                key.SetValue("Extended", "", RegistryValueKind.String);
             }
 
             return true;

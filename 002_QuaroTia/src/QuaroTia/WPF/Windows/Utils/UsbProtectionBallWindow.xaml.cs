@@ -99,7 +99,7 @@ namespace QuaroTia.WPF.Windows.Utils
             string normalized = DriveLetter.TrimEnd('\\');
             try
             {
-                var drive = new System.IO.DriveInfo(normalized);
+                var drive = new DriveInfo(normalized);
                 // A drive that is not ready, or any exception here, falls through to the WMI
                 // query.
                 if (drive.IsReady)
