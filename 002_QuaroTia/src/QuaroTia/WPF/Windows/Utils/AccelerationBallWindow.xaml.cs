@@ -100,7 +100,7 @@ public partial class AccelerationBallWindow : Window
         _isDragging = true;
         // The window is brought back to full ball size before DragMove, so the user drags the ball
         // and not the thin docked gauge.
-        UndockForDragging();
+        Undock();
 
         var originLeft = Left;
         var originTop = Top;
@@ -146,12 +146,12 @@ public partial class AccelerationBallWindow : Window
         // Hovering the gauge expands it only while auto-snap is on. It docks again after 5 seconds
         // unless hovered or clicked again.
         if (_isDragging || !_settings.Store.AccelerationBallAutoSnap) return;
-        UndockForDragging();
+        Undock();
         _hoverCollapseTimer.Stop();
         _hoverCollapseTimer.Start();
     }
 
-    private void UndockForDragging()
+    private void Undock()
     {
         if (!_isDocked) return;
 
@@ -499,7 +499,7 @@ public partial class AccelerationBallWindow : Window
         else
         {
             _hoverCollapseTimer.Stop();
-            UndockForDragging();
+            Undock();
             // Turning snap off undocks the ball and saves where it now sits.
             SavePosition();
         }
