@@ -74,8 +74,7 @@ namespace QuaroTia.WPF.Windows.Utils
                     {
                         // A relative path that exists throws in the Uri constructor and ends in
                         // the catch, which shows the default avatar.
-                        var bitmapImage = new BitmapImage(new Uri(store.UserHeadImg));
-                        _userAvatarImage.Source = bitmapImage;
+                        _userAvatarImage.Source = new BitmapImage(new Uri(store.UserHeadImg));
                     }
                 }
                 catch
